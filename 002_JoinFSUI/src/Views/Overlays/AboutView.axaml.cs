@@ -1,0 +1,15 @@
+using Avalonia.Controls;
+using Avalonia.Interactivity;
+using JoinFS.UI.ViewModels.Documentation;
+using Avalonia.Input;
+using Avalonia.Markup.Xaml;
+
+namespace JoinFS.UI.Views.Overlays;
+
+public partial class AboutView : UserControl
+{
+    /// <summary>
+    /// Loads the markup; its compiled bindings expect an AboutViewModel DataContext.
+    /// </summary>
+    public AboutView() => InitializeComponent();
+}
