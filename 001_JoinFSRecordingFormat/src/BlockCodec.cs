@@ -112,7 +112,7 @@ static class BlockCodec
         // well.
         return Crc32.Compute(data.AsSpan(0, data.Length - 4)) == stored
             ? BlockStatus.Ok
-            : BlockStatus.BadChecksum;
+            : BlockStatus.CrcFail;
     }
 
     // ---- Header -------------------------------------------------------------

@@ -14,11 +14,11 @@ sealed class ByteWriter
     private byte[] _buf;
     private int _n;
 
-    public ByteWriter(int capacity = 256)
+    public ByteWriter(int initialCapacity = 256)
     {
         // The minimum of 16 keeps doubling in Grow useful even when the requested capacity is
         // zero.
-        _buf = new byte[Math.Max(capacity, 16)];
+        _buf = new byte[Math.Max(initialCapacity, 16)];
     }
 
     public int Length => _n;

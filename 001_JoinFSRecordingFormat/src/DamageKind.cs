@@ -9,4 +9,5 @@ public enum DamageKind
   ChunkRecords = 3,
   UnexpectedBlock = 4,
   IndexMismatch = 5,
+  BlockTruncated = 6,
 }

@@ -22,7 +22,7 @@ public sealed class Jfs2Capture : IDisposable
     /// </summary>
     private static readonly RecordingWriterOptions WriterOptions = new()
     {
-        Compression = ChunkCompression.Enabled,
+        Compression = ChunkCompression.Deflate,
         WriterThread = true,
         SyncInterval = SyncInterval,
     };
@@ -366,7 +366,7 @@ public sealed class Jfs2Capture : IDisposable
                     if (!state.Strings.TryGetValue(vuid, out var previous) || previous != value)
                     {
                         state.Strings[vuid] = value;
-                        changes.Add(new VariableEntry { Vuid = vuid, Kind = VariableKind.String, StringValue = value });
+                        changes.Add(new VariableEntry { Vuid = vuid, Kind = VariableKind.Text, StringValue = value });
                     }
                 }
             }

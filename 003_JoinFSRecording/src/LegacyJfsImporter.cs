@@ -311,7 +311,7 @@ namespace JoinFS.Recording
                         entries.Add(new VariableEntry
                         {
                             Vuid = reader.ReadUInt32(),
-                            Kind = VariableKind.Utf8,
+                            Kind = VariableKind.Text,
                             StringValue = reader.ReadString(),
                         });
                     }
