@@ -1,0 +1,83 @@
+using System;
+using System.Buffers.Binary;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace JoinFS.Recording.Format;
+
+internal sealed partial class RecordingModel
+{
+	/// <summary>
+	/// Reads a cleanly finished file through its footer and Index. Returns false, with the model
+	/// untouched, whenever anything does not hold, so the caller can fall back to the recovery scan.
+	/// </summary>
+	private bool TryLoadFinished(Stream s, long length)
+	{
+		// The footer is the index offset (u64), the CRC-32 of those eight bytes and the end magic.
+		long indexEnd = length - Jfs2.FooterLength;
+		if (indexEnd < HeaderEnd) return false;
+		Span<byte> footer = stackalloc byte[Jfs2.FooterLength];
+		if (!BlockCodec.TryReadExactly(s, indexEnd, footer) || !footer[12..].SequenceEqual(Jfs2.EndMagic)) return false;
+		if (Crc32.Compute(footer[..8]) != BinaryPrimitives.ReadUInt32LittleEndian(footer[8..12])) return false;
+		// An offset past long.MaxValue turns negative here and fails the range check.
+		long indexOffset = (long)BinaryPrimitives.ReadUInt64LittleEndian(footer);
+		if (indexOffset < HeaderEnd || indexOffset >= indexEnd) return false;
+
+		// The Index block must fill the space between its offset and the footer exactly.
+		if (BlockCodec.Read(s, indexOffset, indexEnd, out Block? index) != BlockStatus.Ok
+			|| index!.Type != 4 || indexOffset + index.Size != indexEnd)
+			return false;
+		List<ChunkInfo> chunks;
+		List<TrackInfo> tracks;
+		try { (chunks, tracks) = BlockCodec.ParseIndex(index.Body); }
+		catch (BodyException) { return false; }
+
+		// The blocks before the Index: Schema and Attach blocks are read, chunks only walked past
+		// (their records are decoded on demand) and their offsets kept to check the Index against.
+		Dictionary<uint, KindBinding> kinds = new();
+		List<Attachment> attachments = new();
+		HashSet<long> chunkOffsets = new();
+		long pos = HeaderEnd;
+		while (pos < indexOffset)
+		{
+			if (BlockCodec.PeekHead(s, pos, indexOffset, out byte type, out uint bodyLength) != BlockStatus.Ok) return false;
+			switch (type)
+			{
+				case 1:
+				case 4:
+					// A second Header or an Index before the last is left to the scan to report.
+					return false;
+				case 2:
+				case 5:
+				{
+					if (BlockCodec.Read(s, pos, indexOffset, out Block? blk) != BlockStatus.Ok) return false;
+					if (type == 2 && !TryBind(kinds, blk!.Body, pos, null)) return false;
+					if (type == 5)
+					{
+						try { attachments.Add(BlockCodec.ParseAttach(blk!.Body)); }
+						catch (BodyException) { return false; }
+					}
+					break;
+				}
+				case 3:
+					chunkOffsets.Add(pos);
+					break;
+			}
+			pos += 9 + bodyLength;
+		}
+		// Every chunk in the file is listed in the Index, and the Index lists nothing else.
+		if (!chunkOffsets.SetEquals(chunks.Select(c => c.Offset)) || chunkOffsets.Count != chunks.Count) return false;
+
+		foreach (KindBinding k in kinds.Values) Kinds[k.Id] = k;
+		Attachments.AddRange(attachments);
+		Chunks = chunks;
+		// An Index without a track list leaves the tracks to be worked out from the chunks.
+		if (tracks.Count == 0) RebuildTracks(s);
+		else Tracks = tracks;
+		IsFinished = true;
+		// The Index and footer are not part of the valid end: a resumed writer replaces them.
+		ValidEnd = indexOffset;
+		return true;
+	}
+}
