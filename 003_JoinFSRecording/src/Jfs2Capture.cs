@@ -399,12 +399,12 @@ public sealed class Jfs2Capture : IDisposable
         }
     }
 
-    /// <summary>An event on a track written to before.</summary>
+    /// <summary>An event on an open track.</summary>
     public void Event(uint track, double seconds, uint eventId, uint data)
     {
-        // Only a track that has been written to before passes this check. lastTime is never
-        // cleared, so an event on a closed track is still written.
-        if (Failed || finished || !lastTime.ContainsKey(track))
+        // Only an open track passes this check: the writer refuses a record on a closed track,
+        // which would stop the capture.
+        if (Failed || finished || !states.ContainsKey(track))
         {
             return;
         }

@@ -236,9 +236,9 @@ public sealed class Jfs2Scene
 
     private static bool IsKnown(KindBinding kind) => Known.Any(known => known.Name == kind.Name && known.Version == kind.Version);
 
-    internal void Initialise(DateTime startUtc, IReadOnlyList<KeyValuePair<string, string>> metadata)
+    internal void Initialise(DateTime startUtc, IReadOnlyList<KeyValuePair<string, string>>? metadata = null)
     {
         StartUtc = startUtc;
-        Metadata = metadata;
+        Metadata = metadata ?? Metadata;
     }
 }

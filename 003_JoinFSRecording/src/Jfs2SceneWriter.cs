@@ -29,7 +29,7 @@ namespace JoinFS.Recording
             // an empty name, and a null one counts as empty.
             var simulators = tracks.Select(track => track.Simulator ?? "").Distinct().ToList();
             var capture = Jfs2Capture.Create(path, app, simulators.Count == 1 ? simulators[0] : "",
-                startUtc, log);
+                startUtc, log ?? (_ => { }));
             try
             {
                 // Finish runs only after every record is written, and a failure reported through
