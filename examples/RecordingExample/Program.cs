@@ -51,3 +51,19 @@ using (var reader = RecordingReader.Open(cut))
     Console.WriteLine($"6. Repaired a copy cut to {bytes.Length * 2 / 3} of {bytes.Length} bytes: dropped {repair.BytesDropped} bytes past the last whole block, "
         + $"closed {repair.TracksClosed} tracks, {repair.Chunks} chunks now; finished: {reader.IsFinished}, up to {reader.Chunks[^1].TMax / 1e6} s.");
 }
+
+// 7. Agree a secret between two key pairs, then issue a stateless cookie and check it.
+var alicePair = JoinFS.Net.Crypto.P256KeyPair.Generate();
+var bobPair = JoinFS.Net.Crypto.P256KeyPair.Generate();
+var aliceSecret = new byte[JoinFS.Net.Crypto.P256.SharedSecretSize];
+var bobSecret = new byte[JoinFS.Net.Crypto.P256.SharedSecretSize];
+alicePair.Agree(bobPair.PublicKey, aliceSecret);
+bobPair.Agree(alicePair.PublicKey, bobSecret);
+Console.WriteLine($"7. Agreed secret {Convert.ToHexString(aliceSecret)}, the same on both sides: {aliceSecret.SequenceEqual(bobSecret)}.");
+var cookies = new JoinFS.Net.Crypto.StatelessCookie();
+var source = new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, 6112);
+var cookie = new byte[JoinFS.Net.Crypto.StatelessCookie.Size];
+cookies.Issue(0, source, "hello"u8, cookie);
+Console.WriteLine($"   Cookie {Convert.ToHexString(cookie)} valid for its source: {cookies.Validate(1, source, "hello"u8, cookie)}, "
+    + $"for another port: {cookies.Validate(1, new System.Net.IPEndPoint(source.Address, 6113), "hello"u8, cookie)}, "
+    + $"after two secret lifetimes: {cookies.Validate(2 * JoinFS.Net.Crypto.StatelessCookie.SecretLifetimeSeconds, source, "hello"u8, cookie)}.");
