@@ -9,7 +9,7 @@ namespace JoinFS.UI.ViewModels.Tabs;
 /// <summary>
 /// Table: model file -&gt; substitute.
 /// </summary>
-public sealed partial class ModelMatchingViewModel : ObservableObject
+public sealed partial class ModelMatchingViewModel : ObservableObject, IShownAware
 {
     private readonly IModelCatalog _catalog;
     private readonly IShell _shell;
@@ -46,6 +46,9 @@ public sealed partial class ModelMatchingViewModel : ObservableObject
         _filterWords.All(w =>
             rule.Original.Contains(w, StringComparison.CurrentCultureIgnoreCase) ||
             rule.Substitute.Contains(w, StringComparison.CurrentCultureIgnoreCase));
+
+    /// <summary>Substitutes set elsewhere (the Objects tab) and new scans show when the tab opens.</summary>
+    public void OnShown() => Refresh();
 
     public void Refresh()
     {

@@ -1,6 +1,5 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using JoinFS.UI.ViewModels.Documentation;
 using Avalonia.Input;
 using Avalonia.Markup.Xaml;
 

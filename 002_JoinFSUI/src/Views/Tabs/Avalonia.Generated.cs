@@ -1,8 +1,10 @@
 using System;
+using System.Windows.Input;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Data;
+using Avalonia.Data.Core;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings;
@@ -136,5 +138,36 @@ namespace JoinFS.UI.Views.Tabs
                 return border;
             }
         }
+    }
+
+    /// <summary>
+    /// The properties the compiled bindings of the settings rows above read, each as the binding
+    /// path's property info: the name (for change notification), getter, setter and type.
+    /// </summary>
+    internal static class XamlIlHelpers
+    {
+        /// <summary>SimulatorSettingsViewModel.PickColorCommand, the command every swatch shares.</summary>
+        public static IPropertyInfo czl() => new ClrPropertyInfo(nameof(SimulatorSettingsViewModel.PickColorCommand),
+            o => ((SimulatorSettingsViewModel)o).PickColorCommand, null, typeof(ICommand));
+
+        /// <summary>MapStyleOption.Name, the text of a map style in the picker.</summary>
+        public static IPropertyInfo daz() => new ClrPropertyInfo(nameof(MapStyleOption.Name),
+            o => ((MapStyleOption)o).Name, null, typeof(string));
+
+        /// <summary>ShortcutRowViewModel.Enabled, read and written by the row's check box.</summary>
+        public static IPropertyInfo dbr() => new ClrPropertyInfo(nameof(ShortcutRowViewModel.Enabled),
+            o => ((ShortcutRowViewModel)o).Enabled, (o, v) => ((ShortcutRowViewModel)o).Enabled = v is true, typeof(bool));
+
+        /// <summary>ShortcutRowViewModel.Label, the action named beside the check box.</summary>
+        public static IPropertyInfo dbt() => new ClrPropertyInfo(nameof(ShortcutRowViewModel.Label),
+            o => ((ShortcutRowViewModel)o).Label, null, typeof(string));
+
+        /// <summary>ShortcutRowViewModel.Combination, the key combination shown in the row.</summary>
+        public static IPropertyInfo dbv() => new ClrPropertyInfo(nameof(ShortcutRowViewModel.Combination),
+            o => ((ShortcutRowViewModel)o).Combination, null, typeof(string));
+
+        /// <summary>ShortcutRowViewModel.ChangeCommand, behind the row's "Change…" link.</summary>
+        public static IPropertyInfo dbx() => new ClrPropertyInfo(nameof(ShortcutRowViewModel.ChangeCommand),
+            o => ((ShortcutRowViewModel)o).ChangeCommand, null, typeof(ICommand));
     }
 }

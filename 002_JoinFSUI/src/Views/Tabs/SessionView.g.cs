@@ -21,14 +21,4 @@ public SessionView()
 {
     InitializeComponent(true);
 }
-
-[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.22.0")]
-[global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverageAttribute]
-public void InitializeComponent(bool loadXaml = true)
-{
-    if (loadXaml)
-    {
-        global::Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load(this);
-    }
-}
 }

@@ -1,26 +1,10 @@
 using Avalonia.Controls;
 using Avalonia.Data;
-using CommunityToolkit.Mvvm.Messaging;
-using JoinFS.UI.Messages;
-using JoinFS.UI.Services;
-using JoinFS.UI.ViewModels;
-using Microsoft.Extensions.DependencyInjection;
 
 namespace JoinFS.UI.Views.Tabs;
 
 public partial class SettingsView : UserControl
 {
-    public SettingsView()
-    {
-        // Loaded runs on every attach to the visual tree, so re-showing the view clears any
-        // earlier status.
-        Loaded += (_, _) =>
-        {
-            if (DataContext is SettingsViewModel vm)
-                vm.StatusMessage = "";
-        };
-    }
-
     private static Control BuildSettingField()
     {
         var panel = new StackPanel { Spacing = 6d };

@@ -1,6 +1,10 @@
+using System;
 using System.Linq;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
+using Avalonia.Data;
+using Avalonia.Media;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using JoinFS.UI.ViewModels.Tabs;
@@ -14,6 +18,15 @@ public partial class SettingsView : UserControl
     public SettingsView()
     {
         InitializeComponent();
+        SetRowTemplates();
+
+        // Loaded runs on every attach to the visual tree, so re-showing the view clears any
+        // earlier status.
+        Loaded += (_, _) =>
+        {
+            if (DataContext is SettingsViewModel vm)
+                vm.StatusMessage = "";
+        };
 
         DataContextChanged += (_, _) =>
         {
@@ -23,6 +36,26 @@ public partial class SettingsView : UserControl
             _settings = DataContext as SettingsViewModel;
             if (_settings is not null) _settings.PropertyChanged += OnSettingsChanged;
         };
+    }
+
+    /// <summary>The list rows come from the builders in SettingsView.2/.3 and Avalonia.Generated.cs.</summary>
+    private void SetRowTemplates()
+    {
+        // The builders' localized texts need no services.
+        IServiceProvider services = null!;
+        ProfileRows.ItemsPanel = new FuncTemplate<Panel?>(() => RowsPanel(services));
+        ProfileRows.ItemTemplate = new FuncDataTemplate<ProfileFieldViewModel>((_, _) =>
+        {
+            var field = BuildSettingField();
+            field.Bind(IsVisibleProperty, new Binding(nameof(ProfileFieldViewModel.IsEditing)));
+            return new StackPanel { Spacing = 6, Children = { InfoRow(services), field } };
+        });
+        Swatches.ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)XamlClosure_21.Build_1(services));
+        Swatches.ItemTemplate = new FuncDataTemplate<ISolidColorBrush>((_, _) => (Control)XamlClosure_21.Build_2(services));
+        MapStylePicker.ItemTemplate = new FuncDataTemplate<MapStyleOption>((_, _) => (Control)XamlClosure_21.Build_3(services));
+        ShortcutRows.ItemTemplate = new FuncDataTemplate<ShortcutRowViewModel>((_, _) => (Control)XamlClosure_21.Build_4(services));
+        VariableRows.ItemsPanel = new FuncTemplate<Panel?>(() => RowsPanel(services));
+        VariableRows.ItemTemplate = new FuncDataTemplate<VariableFileRowViewModel>((_, _) => InfoRow_Builtin(services));
     }
 
     private void OnSettingsChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
