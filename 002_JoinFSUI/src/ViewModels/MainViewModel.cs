@@ -75,7 +75,7 @@ public sealed partial class MainViewModel : ObservableObject, IShell
             _update = update;
             IsUpdateAvailable = true;
             ShowOverlay(new UpdateAvailableViewModel(update, services.Platform,
-                () => UiHost.Log("Update " + update.Version + " offered")));
+                () => UiHost.Log("Update " + update.Version + " offer closed")));
         }
         if (!Profile.HasNickname)
             ShowOverlay(new OnboardingViewModel(Profile, services.ModelScan, services.XPlaneScan, services.Hubs,

@@ -39,7 +39,7 @@ public sealed partial class SimulatorSettingsViewModel : PersistedSettingsSectio
 
     private protected override bool Write(Preferences p)
     {
-        p.LabelColor = LabelColor.ToString();
+        p.LabelColor = $"#{LabelColor.ToUInt32():X8}";
         return true;
     }
 }

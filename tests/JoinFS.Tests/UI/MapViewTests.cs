@@ -1,0 +1,41 @@
+using Avalonia;
+using JoinFS.UI.Models;
+using JoinFS.UI.Views.Controls;
+using Xunit;
+
+namespace JoinFS.Tests.UI;
+
+public class MapViewTests
+{
+    [Theory]
+    [InlineData(0, 0, 0.5, 0.5)]
+    [InlineData(0, -180, 0, 0.5)]
+    [InlineData(85.0511, 180, 1, 0)]
+    [InlineData(-85.0511, 90, 0.75, 1)]
+    [InlineData(51.4775, -0.4614, 0.49872, 0.33266)]
+    public void ProjectsOntoTheWebMercatorWorld(double latitude, double longitude, double x, double y)
+    {
+        var point = MapView.Project(latitude, longitude);
+        Assert.Equal(x, point.X, 4);
+        Assert.Equal(y, point.Y, 4);
+    }
+
+    [Fact]
+    public void FitShowsEveryMarkerAtTheClosestZoomThatHoldsThem()
+    {
+        MapMarker[] markers = [new("a", "BAW1", 51.47, -0.45, 90), new("b", "AFR2", 49.0, 2.55, 0), new("c", "DLH3", 50.03, 8.57, 0)];
+        var viewport = new Size(600, 400);
+        var (centre, zoom) = MapView.Fit(markers, viewport, 10);
+
+        bool AllInside(int z) => markers.All(m =>
+        {
+            var p = MapView.Project(m.Latitude, m.Longitude);
+            var scale = 256 * Math.Pow(2, z);
+            var x = (p.X - centre.X) * scale + viewport.Width / 2;
+            var y = (p.Y - centre.Y) * scale + viewport.Height / 2;
+            return x >= 0 && x <= viewport.Width && y >= 0 && y <= viewport.Height;
+        });
+        Assert.True(AllInside(zoom));
+        Assert.False(AllInside(zoom + 1));
+    }
+}
