@@ -1,5 +1,6 @@
 using JoinFS.Net;
 using JoinFS.Recording;
+using JoinFS.UI.Localization;
 using JoinFS.UI.Models;
 using JoinFS.UI.Services;
 
@@ -165,7 +166,7 @@ public sealed class Recorder
             _entries.Add(entry);
             _live[a.Id] = entry;
         }
-        if (Title.Length == 0) Title = JoinFS.UI.Localization.Loc.T("New recording");
+        if (Title.Length == 0) Title = Loc.T("New recording");
         Recording = true;
         Overdubbing = overdub;
     }
@@ -242,7 +243,7 @@ public sealed class Recorder
                 if (!entry.Selected || _live.ContainsValue(entry) || !entry.Track.ShownAt(_time)) continue;
                 var state = entry.Track.StateAt(_time);
                 if (state.Position is not ScenePositionFrame frame) continue;
-                _simulator.ShowRecorded(Info(entry.Id, state.Identity, frame.Position));
+                _simulator.ShowRecorded(Info(entry, state.Identity, frame.Position));
                 showing.Add(entry.Id);
             }
         }
@@ -259,12 +260,13 @@ public sealed class Recorder
         StaticCgToGround = float.NaN,
     });
 
-    private static AircraftInfo Info(string id, IdentityUpdate identity, PositionUpdate position) => new()
+    private static AircraftInfo Info(Entry entry, IdentityUpdate identity, PositionUpdate position) => new()
     {
-        Id = id,
+        Id = entry.Id,
         Callsign = identity.Callsign ?? "",
         Source = AircraftSource.Recorded,
         Owner = "Recorded",
+        Simulator = entry.Track.Simulator,
         OriginalModel = identity.Model ?? "",
         Model = identity.Model ?? "",
         Latitude = position.Latitude * 180 / Math.PI,

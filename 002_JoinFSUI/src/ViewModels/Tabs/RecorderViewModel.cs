@@ -132,6 +132,7 @@ public sealed partial class RecorderViewModel : ObservableObject, IPolled
         if (_recorder.Recording) _recorder.StopRecording();
         else
         {
+            StatusMessage = "";
             var ticked = _services.Simulator.GetAircraft().Where(a => _recordRows.TryGetValue(a.Id, out var row) && row.IsSelected);
             _recorder.StartRecording(ticked, overdub);
         }
