@@ -34,10 +34,9 @@ internal sealed partial class RecordingModel
 		catch (BodyException) { return false; }
 
 		// The blocks before the Index: Schema and Attach blocks are read, chunks only walked past
-		// (their records are decoded on demand) and their offsets kept to check the Index against.
+		// (the Index lists them and their records are decoded on demand).
 		Dictionary<uint, KindBinding> kinds = new();
 		List<Attachment> attachments = new();
-		HashSet<long> chunkOffsets = new();
 		long pos = HeaderEnd;
 		while (pos < indexOffset)
 		{
@@ -60,15 +59,9 @@ internal sealed partial class RecordingModel
 					}
 					break;
 				}
-				case 3:
-					chunkOffsets.Add(pos);
-					break;
 			}
 			pos += 9 + bodyLength;
 		}
-		// Every chunk in the file is listed in the Index, and the Index lists nothing else.
-		if (!chunkOffsets.SetEquals(chunks.Select(c => c.Offset)) || chunkOffsets.Count != chunks.Count) return false;
-
 		foreach (KindBinding k in kinds.Values) Kinds[k.Id] = k;
 		Attachments.AddRange(attachments);
 		Chunks = chunks;

@@ -12,10 +12,11 @@ public sealed partial class StatelessCookie
     {
         using IncrementalHash hmac = IncrementalHash.CreateHMAC(HashAlgorithmName.SHA256, secret);
 
-        // 16 bytes hold an IPv6 address; an IPv4 address writes 4.
+        // An IPv4 address is taken in its 16-byte IPv6 form, so every address is the same length and
+        // no address and context can read as another address and context.
         Span<byte> field = stackalloc byte[16];
-        source.Address.TryWriteBytes(field, out int written);
-        hmac.AppendData(field[..written]);
+        source.Address.MapToIPv6().TryWriteBytes(field, out _);
+        hmac.AppendData(field);
 
         BinaryPrimitives.WriteUInt16BigEndian(field, (ushort)source.Port);
         hmac.AppendData(field[..sizeof(ushort)]);

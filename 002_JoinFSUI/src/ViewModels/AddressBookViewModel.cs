@@ -114,6 +114,9 @@ public sealed partial class AddressBookViewModel : ObservableObject
         }
         foreach (var hub in hubs.Values.Where(h => h.CanJoin && h.Status != HubStatus.Offline).OrderBy(h => h.Name))
             AddHub(hub, Loc.F("{0} users", hub.Users));
-        CollectionSync.Reconcile(Rows, rows);
+        // The picker's AutoCompleteBox ignores moves within its list, so changed rows are put in afresh.
+        if (Rows.SequenceEqual(rows)) return;
+        Rows.Clear();
+        foreach (var row in rows) Rows.Add(row);
     }
 }

@@ -48,7 +48,10 @@ public partial class HubPicker : UserControl {
             if (e.Source is TextBox tb) Dispatcher.UIThread.Post(tb.SelectAll);
         };
 
-        Box.LostFocus += (_, _) => Book?.RestoreText();
+        // Focus moving into the open dropdown (a click on a row) is not leaving the box.
+        Box.LostFocus += (_, _) => {
+            if (!Box.IsDropDownOpen) Book?.RestoreText();
+        };
     }
 
     protected override void OnLoaded(RoutedEventArgs e) {

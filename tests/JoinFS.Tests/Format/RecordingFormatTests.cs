@@ -166,6 +166,21 @@ public class RecordingFormatTests
     }
 
     [Fact]
+    public void RepairedFileWithADamagedChunkOpensAsFinished()
+    {
+        byte[] cut = CutOff(Sample());
+        using (RecordingReader whole = Open(cut)) cut[whole.Chunks[1].Offset + 20] ^= 0xFF;
+        MemoryStream ms = new();
+        ms.Write(cut);
+
+        RecordingRepair.Repair(ms);
+
+        using RecordingReader r = Open(ms.ToArray());
+        Assert.True(r.IsFinished);
+        Assert.Equal("2:1@2000#16x64", Records(r, 1));
+    }
+
+    [Fact]
     public void DumpListsTheWholeRecording()
     {
         using RecordingReader r = Open(Sample());

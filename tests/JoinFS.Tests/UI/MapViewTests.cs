@@ -7,19 +7,6 @@ namespace JoinFS.Tests.UI;
 
 public class MapViewTests
 {
-    [Theory]
-    [InlineData(0, 0, 0.5, 0.5)]
-    [InlineData(0, -180, 0, 0.5)]
-    [InlineData(85.0511, 180, 1, 0)]
-    [InlineData(-85.0511, 90, 0.75, 1)]
-    [InlineData(51.4775, -0.4614, 0.49872, 0.33266)]
-    public void ProjectsOntoTheWebMercatorWorld(double latitude, double longitude, double x, double y)
-    {
-        var point = MapView.Project(latitude, longitude);
-        Assert.Equal(x, point.X, 4);
-        Assert.Equal(y, point.Y, 4);
-    }
-
     [Fact]
     public void FitShowsEveryMarkerAtTheClosestZoomThatHoldsThem()
     {

@@ -62,6 +62,15 @@ public class RecorderTests
     }
 
     [Fact]
+    public async Task AddAppendsAnotherFilesTracks()
+    {
+        var tab = await OpenAsync();
+        Platform.NextFiles = [Path.Combine(_folder, "a.jfs2")];
+        await tab.AddCommand.ExecuteAsync(null);
+        Assert.Equal(("a.jfs2 + a.jfs2", "ALC1 BOB2 ALC1 BOB2"), (tab.LoadedTitle, Callsigns(tab)));
+    }
+
+    [Fact]
     public async Task PlayingShowsTheTickedAircraftAtThePlayheadInTheSimulator()
     {
         var tab = await OpenAsync();
@@ -92,6 +101,18 @@ public class RecorderTests
         using var stream = File.OpenRead(saved);
         var track = Assert.Single(Jfs2Scene.Load(stream).Tracks);
         Assert.Equal(("HB-TDX", 3), (track.Identity.Callsign, track.Frames.Count));
+    }
+
+    [Fact]
+    public async Task OverdubRecordsTheTickedAircraftWhileTheLoadedRecordingPlays()
+    {
+        var tab = await OpenAsync();
+        _services.Simulator.Connect();
+        _main.Poll();
+        tab.OverdubCommand.Execute(null);
+        _main.Poll();
+        tab.OverdubCommand.Execute(null);
+        Assert.Equal((true, "ALC1 BOB2 HB-TDX"), (tab.IsPlaying, Callsigns(tab)));
     }
 
     [Theory]

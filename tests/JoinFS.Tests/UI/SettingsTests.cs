@@ -152,11 +152,14 @@ public class SettingsTests
     }
 
     [Fact]
-    public async Task PluginInstallRefusesAFolderThatIsNotAnInstall()
+    public async Task PluginInstallOpensOnRequestAndRefusesAFolderThatIsNotAnInstall()
     {
-        var installer = new FakeXPlanePluginInstaller();
+        var store = new InMemorySettingsStore(new UserSettings { Nickname = "Tester" });
+        var installer = new FakeXPlanePluginInstaller { InstallRequested = true };
         installer.InvalidFolders.Add(@"C:\Temp");
-        var install = new InstallXPlanePluginViewModel(installer, new FakePlatform());
+        var main = Start(store, UiHost.CreateServices(store) with { PluginInstaller = installer });
+        main.Poll();
+        var install = Assert.IsType<InstallXPlanePluginViewModel>(main.Overlay);
         install.SelectedInstallation = install.Installations[1];
         Assert.Equal(@"D:\Games\X-Plane 11", install.XPlanePath);
 
@@ -168,6 +171,19 @@ public class SettingsTests
         install.XPlanePath = @"D:\Games\X-Plane 11";
         await install.InstallCommand.ExecuteAsync(null);
         Assert.Equal([@"D:\Games\X-Plane 11"], installer.Installed);
+    }
+
+    [Fact]
+    public void UpdateOfferShowsOnceAtStartAndDownloadOpensItsUrl()
+    {
+        var store = new InMemorySettingsStore(new UserSettings { Nickname = "Tester" });
+        var platform = new FakePlatform();
+        var services = UiHost.CreateServices(store) with { Platform = platform };
+        var main = Start(store, services);
+        Assert.IsType<UpdateAvailableViewModel>(main.Overlay).DownloadCommand.Execute(null);
+        main.Poll();
+        Assert.Null(main.Overlay);
+        Assert.Equal([services.Updates.CheckForUpdate()!.Url], platform.OpenedUrls);
     }
 
     [Fact]
