@@ -1,4 +1,6 @@
+using System.Net;
 using JoinFS.Net;
+using JoinFS.Net.Crypto;
 using JoinFS.Recording;
 using JoinFS.Recording.Format;
 
@@ -53,17 +55,17 @@ using (var reader = RecordingReader.Open(cut))
 }
 
 // 7. Agree a secret between two key pairs, then issue a stateless cookie and check it.
-var alicePair = JoinFS.Net.Crypto.P256KeyPair.Generate();
-var bobPair = JoinFS.Net.Crypto.P256KeyPair.Generate();
-var aliceSecret = new byte[JoinFS.Net.Crypto.P256.SharedSecretSize];
-var bobSecret = new byte[JoinFS.Net.Crypto.P256.SharedSecretSize];
+var alicePair = P256KeyPair.Generate();
+var bobPair = P256KeyPair.Generate();
+var aliceSecret = new byte[P256.SharedSecretSize];
+var bobSecret = new byte[P256.SharedSecretSize];
 alicePair.Agree(bobPair.PublicKey, aliceSecret);
 bobPair.Agree(alicePair.PublicKey, bobSecret);
 Console.WriteLine($"7. Agreed secret {Convert.ToHexString(aliceSecret)}, the same on both sides: {aliceSecret.SequenceEqual(bobSecret)}.");
-var cookies = new JoinFS.Net.Crypto.StatelessCookie();
-var source = new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, 6112);
-var cookie = new byte[JoinFS.Net.Crypto.StatelessCookie.Size];
+var cookies = new StatelessCookie();
+var source = new IPEndPoint(IPAddress.Loopback, 6112);
+var cookie = new byte[StatelessCookie.Size];
 cookies.Issue(0, source, "hello"u8, cookie);
 Console.WriteLine($"   Cookie {Convert.ToHexString(cookie)} valid for its source: {cookies.Validate(1, source, "hello"u8, cookie)}, "
-    + $"for another port: {cookies.Validate(1, new System.Net.IPEndPoint(source.Address, 6113), "hello"u8, cookie)}, "
-    + $"after two secret lifetimes: {cookies.Validate(2 * JoinFS.Net.Crypto.StatelessCookie.SecretLifetimeSeconds, source, "hello"u8, cookie)}.");
+    + $"for another port: {cookies.Validate(1, new IPEndPoint(source.Address, 6113), "hello"u8, cookie)}, "
+    + $"after two secret lifetimes: {cookies.Validate(2 * StatelessCookie.SecretLifetimeSeconds, source, "hello"u8, cookie)}.");

@@ -32,11 +32,10 @@ public interface IMessageSource
 
 /// <summary>
 /// A link a connector node shows. Poll picks up state changes; Reset drops the link (the simulator
-/// disconnects, the session leaves). A link that does not ReportsState always reads Disconnected.
+/// disconnects, the session leaves).
 /// </summary>
 public interface IConnectionLink
 {
-    bool ReportsState { get; }
     ConnectionState State { get; }
     void Poll();
     void Reset();
@@ -59,8 +58,6 @@ public interface IChatSource
     bool CanSend { get; }
     bool HasUnread { get; }
     double ReadUpTo { get; }
-    /// <summary>Counts the messages that arrived from others.</summary>
-    int Arrivals { get; }
     IReadOnlyList<ChatMessage> GetMessages();
     void Send(string text);
     void MarkRead();
@@ -75,7 +72,6 @@ public interface IMonitorSource
     void WriteNodeStatistics();
     void WritePacketStatistics();
     IReadOnlyList<string> LogFiles { get; }
-    void Log(string line);
 }
 
 public interface IUpdateChecker
@@ -96,7 +92,6 @@ public interface IXPlaneScanSource : IXPlaneInstalls
     IReadOnlyList<string> InitialScanFolders { get; }
     IReadOnlyList<string> ListAircraftFolders(string xplaneFolder);
     IReadOnlyList<CslPackInfo> CslPacks(string xplaneFolder);
-    bool Busy { get; }
     /// <summary>False while a scan is already running.</summary>
     bool Scan(string xplaneFolder, IReadOnlyList<string> aircraftFolders, IReadOnlyList<string> unlinkedPacks);
 }
@@ -112,7 +107,6 @@ public interface IModelScanSource
     bool ListsSubfolders { get; }
     IReadOnlyList<ScanAddOn> AddOns { get; }
     IReadOnlyList<string> AdditionalFolders { get; }
-    bool Busy { get; }
     /// <summary>False while a scan is already running.</summary>
     bool Scan(string simFolder, IReadOnlyList<string> subfolders, IReadOnlyList<string> addOns, IReadOnlyList<string> additionalFolders);
 }
@@ -129,7 +123,6 @@ public interface IAppInfo
 {
     bool IsXPlaneBuild { get; }
     string Version { get; }
-    string SessionLabel { get; }
     string DocumentationUrl { get; }
     string DownloadUrl { get; }
     string Copyright { get; }

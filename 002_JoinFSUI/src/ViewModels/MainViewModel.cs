@@ -39,14 +39,14 @@ public sealed partial class MainViewModel : ObservableObject, IShell
 
         _flightPlanPage = new FlightPlanViewModel(services, this, Profile);
         _settingsPage = new SettingsViewModel(services, this, Profile);
-        _pages[TabId.Home] = new HomeViewModel(services, this);
+        _pages[TabId.Home] = new HomeViewModel(services);
         _pages[TabId.Hubs] = new HubsViewModel(services, this);
-        _pages[TabId.Session] = new SessionViewModel(services, this);
+        _pages[TabId.Session] = new SessionViewModel(services);
         _pages[TabId.Aircraft] = new AircraftViewModel(services, this);
         _pages[TabId.Objects] = new ObjectsViewModel(services, this);
         _pages[TabId.Models] = new ModelMatchingViewModel(services.Models, this);
         _pages[TabId.FlightPlan] = _flightPlanPage;
-        _pages[TabId.Recorder] = new RecorderViewModel(services, this);
+        _pages[TabId.Recorder] = new RecorderViewModel(services);
         _pages[TabId.Chat] = new ChatViewModel(services);
         _pages[TabId.Monitor] = new MonitorViewModel(services);
         _pages[TabId.Settings] = _settingsPage;

@@ -90,12 +90,9 @@ public sealed partial class SortColumn : ObservableObject
 
     [ObservableProperty] private string _header;
 
-    /// <summary>Null when the table is sorted by another column.</summary>
-    public bool? Descending { get; private set; }
-
+    /// <summary><paramref name="descending"/> is null when the table is sorted by another column.</summary>
     internal void SetDirection(bool? descending)
     {
-        Descending = descending;
         Header = descending switch { null => _title, true => _title + " ▼", false => _title + " ▲" };
     }
 

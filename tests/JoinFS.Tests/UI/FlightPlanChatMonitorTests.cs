@@ -92,7 +92,7 @@ public class FlightPlanChatMonitorTests
         prompt.Username = "pilot";
         var fetch = prompt.FetchCommand.ExecuteAsync(null);
         Assert.True(prompt.IsBusy);
-        prompt.CancelCommand.Execute(null);
+        prompt.CloseCommand.Execute(null);
         await fetch;
         Assert.False(prompt.IsBusy);
         Assert.Equal("", Page<FlightPlanViewModel>(main, TabId.FlightPlan).From);

@@ -53,7 +53,7 @@ public class SessionAircraftTests
         anna.AllowCockpitEntry = true;
         anna.AllowMultipleObjects = true;
 
-        var reopened = new SessionViewModel(services, main).Peers.Single(p => p.Nickname == "Anna");
+        var reopened = new SessionViewModel(services).Peers.Single(p => p.Nickname == "Anna");
         Assert.True(reopened.AllowCockpitEntry);
         Assert.False(reopened.HandOverControls);
         Assert.True(reopened.AllowMultipleObjects);

@@ -28,8 +28,6 @@ public sealed class FakeNetworkSession(IHubDirectory hubs) : INetworkSession
 {
     private readonly Dictionary<string, PeerSettings> _peerSettings = new();
 
-    public bool ReportsState => true;
-
     public ConnectionState State { get; private set; }
 
     public JoinTarget? Current { get; private set; }
@@ -95,8 +93,6 @@ public sealed class FakeSimulatorLink(INetworkSession network) : ISimulatorLink
     private readonly Dictionary<string, bool> _broadcast = new();
     private readonly HashSet<string> _ignoredOwners = [];
     private readonly HashSet<string> _ignoredModels = [];
-
-    public bool ReportsState => true;
 
     public ConnectionState State { get; private set; }
 

@@ -27,7 +27,4 @@ public sealed partial class PasswordPromptViewModel : OverlayViewModel
         Close();
         _join(Password);
     }
-
-    [RelayCommand]
-    private void Cancel() => Close();
 }

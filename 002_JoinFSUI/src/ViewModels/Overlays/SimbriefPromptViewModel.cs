@@ -37,8 +37,6 @@ public sealed partial class SimbriefPromptViewModel : OverlayViewModel
 
     public override string Title => Loc.T("Load flight plan?");
 
-    public string Message => Loc.T("Loads your latest flight plan from SimBrief.");
-
     private bool CanFetch => !IsBusy;
 
     [RelayCommand(CanExecute = nameof(CanFetch))]
@@ -50,7 +48,7 @@ public sealed partial class SimbriefPromptViewModel : OverlayViewModel
             StatusText = Loc.T("Enter your SimBrief username first.");
             return;
         }
-        if (username != _profile.SimbriefUsername) _profile.SimbriefUsername = username;
+        _profile.SimbriefUsername = username;
         _fetch = new CancellationTokenSource();
         IsBusy = true;
         StatusText = Loc.T("Fetching your flight plan…");
@@ -79,9 +77,6 @@ public sealed partial class SimbriefPromptViewModel : OverlayViewModel
             _fetch = null;
         }
     }
-
-    [RelayCommand]
-    private void Cancel() => Close();
 
     protected override void OnClosing() => _fetch?.Cancel();
 }

@@ -23,7 +23,7 @@ public sealed partial class HomeViewModel : ObservableObject, IPolled
     [NotifyPropertyChangedFor(nameof(HasMarkers))]
     private IReadOnlyList<MapMarker> _markers = [];
 
-    public HomeViewModel(AppServices services, IShell shell)
+    public HomeViewModel(AppServices services)
     {
         _services = services;
         TileSource = services.MapTiles;

@@ -39,7 +39,7 @@ public sealed partial class RecorderViewModel : ObservableObject, IPolled
     [ObservableProperty] private string _statusMessage = "";
     [ObservableProperty] private RecorderTips _tips = null!;
 
-    public RecorderViewModel(AppServices services, IShell shell)
+    public RecorderViewModel(AppServices services)
     {
         _services = services;
         _recorder = new Recorder(services.Simulator, "JoinFS " + services.AppInfo.Version);

@@ -12,7 +12,7 @@ public sealed partial class SessionViewModel : ObservableObject, IPolled
 
     [ObservableProperty] private int _peerCount;
 
-    public SessionViewModel(AppServices services, IShell shell)
+    public SessionViewModel(AppServices services)
     {
         _network = services.Network;
         Poll();
