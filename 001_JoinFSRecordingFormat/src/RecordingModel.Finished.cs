@@ -37,6 +37,7 @@ internal sealed partial class RecordingModel
 		// (the Index lists them and their records are decoded on demand).
 		Dictionary<uint, KindBinding> kinds = new();
 		List<Attachment> attachments = new();
+		List<Jfs2Damage> damage = new();
 		long pos = HeaderEnd;
 		while (pos < indexOffset)
 		{
@@ -44,13 +45,21 @@ internal sealed partial class RecordingModel
 			switch (type)
 			{
 				case 1:
-				case 4:
-					// A second Header or an Index before the last is left to the scan to report.
-					return false;
 				case 2:
+				case 4:
 				case 5:
 				{
-					if (BlockCodec.Read(s, pos, indexOffset, out Block? blk) != BlockStatus.Ok) return false;
+					BlockStatus st = BlockCodec.Read(s, pos, indexOffset, out Block? blk);
+					// As in the scan, a block that fails its CRC (a damaged type byte included) is
+					// skipped and listed as damage.
+					if (st == BlockStatus.CrcFail)
+					{
+						damage.Add(new Jfs2Damage(DamageKind.BlockCrc, pos, "A block failed its CRC and was skipped."));
+						break;
+					}
+					if (st != BlockStatus.Ok) return false;
+					// A second Header or an Index before the last is left to the scan to report.
+					if (type == 1 || type == 4) return false;
 					if (type == 2 && !TryBind(kinds, blk!.Body, pos, null)) return false;
 					if (type == 5)
 					{
@@ -64,6 +73,7 @@ internal sealed partial class RecordingModel
 		}
 		foreach (KindBinding k in kinds.Values) Kinds[k.Id] = k;
 		Attachments.AddRange(attachments);
+		Damage.AddRange(damage);
 		Chunks = chunks;
 		// An Index without a track list leaves the tracks to be worked out from the chunks.
 		if (tracks.Count == 0) RebuildTracks(s);

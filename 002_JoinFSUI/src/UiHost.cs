@@ -21,9 +21,14 @@ public static class UiHost
         var hubs = new FakeHubDirectory(settings);
         var network = new FakeNetworkSession(hubs);
         var simBrief = new FakeSimBriefClient(TimeSpan.FromSeconds(1));
+#if XPLANE
+        const bool isXPlaneBuild = true;
+#else
+        const bool isXPlaneBuild = false;
+#endif
         return new AppServices
         {
-            AppInfo = new FakeAppInfo(),
+            AppInfo = new FakeAppInfo(isXPlaneBuild),
             Settings = settings,
             Platform = MainWindowOrNull is { } window ? new AvaloniaPlatform(window) : new FakePlatform(),
             Hubs = hubs,
@@ -41,7 +46,8 @@ public static class UiHost
             Updates = new FakeUpdateChecker(),
             ModelScan = new FakeModelScanSource(),
             XPlaneScan = new FakeXPlaneScanSource(),
-            PluginInstaller = new FakeXPlanePluginInstaller(),
+            // The engine asks for the plugin while none is installed.
+            PluginInstaller = new FakeXPlanePluginInstaller { InstallRequested = isXPlaneBuild },
         };
     }
 

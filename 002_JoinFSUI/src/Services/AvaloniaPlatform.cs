@@ -35,6 +35,7 @@ public sealed class AvaloniaPlatform(Window window) : IPlatform
         {
             Title = title,
             SuggestedFileName = suggestedName,
+            DefaultExtension = Path.GetExtension(suggestedName).TrimStart('.'),
         });
         return file?.TryGetLocalPath();
     }

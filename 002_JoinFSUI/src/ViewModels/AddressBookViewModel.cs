@@ -58,12 +58,12 @@ public sealed partial class AddressBookViewModel : ObservableObject
     }
 
     /// <summary>
-    /// Empty text, or the current choice's own text, offers every row; otherwise a row is offered when
+    /// Empty text, or the picked row's own text, offers every row; otherwise a row is offered when
     /// each typed word is in its name or detail.
     /// </summary>
     public bool Offers(AddressBookRow row, string? text)
     {
-        if (string.IsNullOrWhiteSpace(text) || text == Chosen?.Name) return true;
+        if (string.IsNullOrWhiteSpace(text) || Rows.Any(r => r.Name == text && r.Target == Chosen)) return true;
         return text.Split(' ', StringSplitOptions.RemoveEmptyEntries).All(w =>
             row.Name.Contains(w, StringComparison.CurrentCultureIgnoreCase) ||
             row.Detail.Contains(w, StringComparison.CurrentCultureIgnoreCase));

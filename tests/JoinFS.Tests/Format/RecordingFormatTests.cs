@@ -165,19 +165,32 @@ public class RecordingFormatTests
         Assert.Equal(repaired, ms.ToArray());
     }
 
-    [Fact]
-    public void RepairedFileWithADamagedChunkOpensAsFinished()
+    // The cut-off sample's blocks: Header, two Schemas, Attach, then the chunks.
+    [Theory]
+    [InlineData(5, 20, 0xFF, false)]  // a byte of the keyframe chunk, which the Index then leaves out
+    [InlineData(3, 7, 0xFF, true)]    // a byte of the Attach block
+    [InlineData(3, 0, 0x01, true)]    // the Attach block's type, damaged into an Index
+    [InlineData(1, 7, 0xFF, true)]    // a byte of the first Schema block
+    public void RepairedFileWithADamagedBlockOpensAsFinished(int block, int at, byte flip, bool listed)
     {
         byte[] cut = CutOff(Sample());
-        using (RecordingReader whole = Open(cut)) cut[whole.Chunks[1].Offset + 20] ^= 0xFF;
+        int offset = 8;
+        for (int i = 0; i < block; i++) offset += 9 + BinaryPrimitives.ReadInt32LittleEndian(cut.AsSpan(offset + 1));
+        cut[offset + at] ^= flip;
         MemoryStream ms = new();
         ms.Write(cut);
 
         RecordingRepair.Repair(ms);
 
-        using RecordingReader r = Open(ms.ToArray());
-        Assert.True(r.IsFinished);
-        Assert.Equal("2:1@2000#16x64", Records(r, 1));
+        byte[] repaired = ms.ToArray();
+        using (RecordingReader r = Open(repaired))
+        {
+            Assert.True(r.IsFinished);
+            Assert.Equal(listed ? [(DamageKind.BlockCrc, (long)offset)] : [], r.Damage.Select(d => (d.Kind, d.Offset)));
+            Assert.Contains("2:1@2000#16x64", Enumerable.Range(0, r.Chunks.Count).Select(c => Records(r, c)));
+        }
+        Assert.True(RecordingRepair.Repair(ms).WasFinished);
+        Assert.Equal(repaired, ms.ToArray());
     }
 
     [Fact]

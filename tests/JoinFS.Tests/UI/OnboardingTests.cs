@@ -73,9 +73,13 @@ public class OnboardingTests
     [InlineData("club private", 1)]
     [InlineData("users", 5)]
     [InlineData("zzz", 0)]
+    [InlineData("Private Club", 5)]
+    [InlineData("10.0.0.7:6112", 0)]
+    [InlineData("QW12-ER34", 0)]
     public void AddressBookOffersRowsHoldingEveryWord(string text, int offered)
     {
         var book = new MainViewModel(UiHost.CreateServices(Known())).AddressBook;
+        book.Text = text;
         Assert.Equal(offered, book.Rows.Count(r => book.Offers(r, text)));
     }
 
