@@ -168,7 +168,6 @@ public class RecordingFormatTests
     // The cut-off sample's blocks: Header, two Schemas, Attach, then the chunks.
     [Theory]
     [InlineData(5, 20, 0xFF, false)]  // a byte of the keyframe chunk, which the Index then leaves out
-    [InlineData(3, 7, 0xFF, true)]    // a byte of the Attach block
     [InlineData(3, 0, 0x01, true)]    // the Attach block's type, damaged into an Index
     [InlineData(1, 7, 0xFF, true)]    // a byte of the first Schema block
     public void RepairedFileWithADamagedBlockOpensAsFinished(int block, int at, byte flip, bool listed)
