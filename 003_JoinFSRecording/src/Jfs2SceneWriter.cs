@@ -25,9 +25,10 @@ namespace JoinFS.Recording
         public static Result Write(string path, IReadOnlyList<SceneTrack> tracks, string app,
             DateTime startUtc, Action<string>? log, Func<uint, string?>? variableName = null)
         {
-            // A capture names one simulator for the whole file; mixed or unknown simulators give
-            // an empty name, and a null one counts as empty.
-            var simulators = tracks.Select(track => track.Simulator ?? "").Distinct().ToList();
+            // A capture names one simulator for the whole file, taken from the tracks written; mixed
+            // or unknown simulators give an empty name, and a null one counts as empty.
+            var simulators = tracks.Where(track => track.Frames.Exists(IsPosition))
+                .Select(track => track.Simulator ?? "").Distinct().ToList();
             var capture = Jfs2Capture.Create(path, app, simulators.Count == 1 ? simulators[0] : "",
                 startUtc, log ?? (_ => { }));
             try

@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using Avalonia.Controls;
 using Avalonia.Threading;
 using JoinFS.UI.ViewModels.Tabs;
@@ -9,20 +10,26 @@ public partial class ChatView : UserControl
     public ChatView()
     {
         InitializeComponent();
-        // Each DataContext change adds another CollectionChanged handler, and earlier view models
-        // stay subscribed.
+        // Each DataContext change moves the CollectionChanged handler from the view model followed
+        // so far to the new one.
         DataContextChanged += (_, _) => Follow();
     }
+
+    private ChatViewModel? _followed;
 
     // Keep the newest message in view, and jump to the bottom when the
     // history first arrives (the layout isn't measured when we're asked to).
     private void Follow()
     {
-        if (DataContext is not ChatViewModel vm) return;
-        // Posting at Loaded priority defers the scroll until layout has measured the new item;
-        // scrolling synchronously here would stop short of the newest message.
-        vm.Messages.CollectionChanged += (_, _) =>
-            Dispatcher.UIThread.Post(() => MessageScroll.ScrollToEnd(), DispatcherPriority.Loaded);
+        if (_followed is not null) _followed.Messages.CollectionChanged -= ScrollToNewest;
+        _followed = DataContext as ChatViewModel;
+        if (_followed is null) return;
+        _followed.Messages.CollectionChanged += ScrollToNewest;
         Dispatcher.UIThread.Post(() => MessageScroll.ScrollToEnd(), DispatcherPriority.Loaded);
     }
+
+    // Posting at Loaded priority defers the scroll until layout has measured the new item;
+    // scrolling synchronously here would stop short of the newest message.
+    private void ScrollToNewest(object? sender, NotifyCollectionChangedEventArgs e) =>
+        Dispatcher.UIThread.Post(() => MessageScroll.ScrollToEnd(), DispatcherPriority.Loaded);
 }
