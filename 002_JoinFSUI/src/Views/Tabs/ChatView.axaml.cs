@@ -7,6 +7,8 @@ namespace JoinFS.UI.Views.Tabs;
 
 public partial class ChatView : UserControl
 {
+    private ChatViewModel? _followed;
+
     public ChatView()
     {
         InitializeComponent();
@@ -14,8 +16,6 @@ public partial class ChatView : UserControl
         // so far to the new one.
         DataContextChanged += (_, _) => Follow();
     }
-
-    private ChatViewModel? _followed;
 
     // Keep the newest message in view, and jump to the bottom when the
     // history first arrives (the layout isn't measured when we're asked to).

@@ -6,14 +6,14 @@ using JoinFS.UI.ViewModels.Tabs;
 namespace JoinFS.UI.Views.Tabs;
 
 public partial class MonitorView : UserControl {
+    private MonitorViewModel? _followed;
+
     public MonitorView() {
         InitializeComponent();
         // Follow runs on every DataContext change and moves the handler from the view model
         // followed so far to the new one.
         DataContextChanged += (_, _) => Follow();
     }
-
-    private MonitorViewModel? _followed;
 
     private void Follow() {
         if (_followed is not null) _followed.LogLines.CollectionChanged -= ScrollToNewest;
