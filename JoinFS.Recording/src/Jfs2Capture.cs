@@ -34,7 +34,7 @@ public sealed class Jfs2Capture : IDisposable
     private const long ChunkSpanMicroseconds = 2000000;
 
     /// <summary>The most entries one variables record carries: its entry count is a single byte.</summary>
-    private const int MaxVariablesPerRecord = 255;
+    private const int MaxVariablesPerRecord = VariableSyncV1Codec.MaxEntries;
 
     /// <summary>The name of the attachment holding the variable names (<see cref="WriteVariableNames"/>).</summary>
     public const string VariableNamesAttachment = "variable-names.txt";
@@ -52,11 +52,11 @@ public sealed class Jfs2Capture : IDisposable
     private readonly EventV1Codec eventCodec = new();
 
     // Encode buffers, reused for every packet.
-    private readonly byte[] positionBody = new byte[103];
+    private readonly byte[] positionBody = new byte[PositionV1Codec.Size];
     private readonly byte[] identityBody = new byte[656];
     private readonly byte[] variablesBody = new byte[67070];
-    private readonly byte[] objectPositionBody = new byte[89];
-    private readonly byte[] eventBody = new byte[12];
+    private readonly byte[] objectPositionBody = new byte[ObjectPositionV1Codec.Size];
+    private readonly byte[] eventBody = new byte[EventV1Codec.Size];
 
     /// <summary>The live state of every open track, for the keyframes.</summary>
     private readonly Dictionary<uint, TrackState> states = new();
@@ -529,7 +529,7 @@ public sealed class Jfs2Capture : IDisposable
         // The bound is the later of the track's last time and the floor, so a track never written
         // to is bounded by the floor alone. Example: last 5000000 and floor 6000000 hold a record
         // at 4800000 to 6000000.
-        var last = lastTime.TryGetValue(track, out var openTime) ? Math.Max(openTime, floor) : floor;
+        var last = lastTime.TryGetValue(track, out var trackLast) ? Math.Max(trackLast, floor) : floor;
         if (at < last)
         {
             HeldCount++;
@@ -607,14 +607,14 @@ public sealed class Jfs2Capture : IDisposable
                 ObjectId = track,
                 Entries = entries.GetRange(index, Math.Min(MaxVariablesPerRecord, entries.Count - index)),
             };
-            var count = variablesCodec.Encode(ref body, variablesBody);
+            var length = variablesCodec.Encode(ref body, variablesBody);
             if (snapshot)
             {
-                writer.AddSnapshot(kinds.Variables, track, time, variablesBody.AsSpan(0, count));
+                writer.AddSnapshot(kinds.Variables, track, time, variablesBody.AsSpan(0, length));
             }
             else
             {
-                writer.Add(kinds.Variables, track, time, variablesBody.AsSpan(0, count));
+                writer.Add(kinds.Variables, track, time, variablesBody.AsSpan(0, length));
                 // Only live records are counted. Keyframe snapshots are not.
                 VariableRecordCount++;
             }

@@ -11,7 +11,8 @@ public readonly record struct Jfs2KindIds(
 {
     /// <summary>Declares the family's stream kinds on a fresh writer and returns their numbers.</summary>
     public static Jfs2KindIds Bind(RecordingWriter writer) => new(
-        writer.BindKind("track-open", 1), writer.BindKind("track-close", 1), writer.BindKind("identity", 1),
-        writer.BindKind("position", 1), writer.BindKind("object-position", 1), writer.BindKind("variables", 1),
-        writer.BindKind("event", 1));
+        writer.BindKind(Jfs2Kinds.TrackOpen, Jfs2Kinds.TrackOpenVersion), writer.BindKind(Jfs2Kinds.TrackClose, Jfs2Kinds.TrackCloseVersion),
+        writer.BindKind(Jfs2Kinds.Identity, Jfs2Kinds.IdentityVersion), writer.BindKind(Jfs2Kinds.Position, Jfs2Kinds.PositionVersion),
+        writer.BindKind(Jfs2Kinds.ObjectPosition, Jfs2Kinds.ObjectPositionVersion), writer.BindKind(Jfs2Kinds.Variables, Jfs2Kinds.VariablesVersion),
+        writer.BindKind(Jfs2Kinds.Event, Jfs2Kinds.EventVersion));
 }

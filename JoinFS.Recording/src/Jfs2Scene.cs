@@ -28,10 +28,14 @@ public sealed class Jfs2Scene
     public IReadOnlyList<KeyValuePair<string, string>> Metadata { get; private set; } = Array.Empty<KeyValuePair<string, string>>();
 
     /// <summary>The record kinds and versions this build plays.</summary>
-    private static readonly (string Name, byte Version)[] Known = { ("track-open", 1), ("track-close", 1), ("identity", 1), ("position", 1), ("object-position", 1), ("variables", 1), ("event", 1) };
+    private static readonly (string Name, byte Version)[] Known = {
+        (Jfs2Kinds.TrackOpen, Jfs2Kinds.TrackOpenVersion), (Jfs2Kinds.TrackClose, Jfs2Kinds.TrackCloseVersion), (Jfs2Kinds.Identity, Jfs2Kinds.IdentityVersion),
+        (Jfs2Kinds.Position, Jfs2Kinds.PositionVersion), (Jfs2Kinds.ObjectPosition, Jfs2Kinds.ObjectPositionVersion), (Jfs2Kinds.Variables, Jfs2Kinds.VariablesVersion),
+        (Jfs2Kinds.Event, Jfs2Kinds.EventVersion),
+    };
 
     /// <summary>The kinds without which a track has nothing to lay out.</summary>
-    private static readonly string[] Essential = { "track-open", "identity", "position", "object-position" };
+    private static readonly string[] Essential = { Jfs2Kinds.TrackOpen, Jfs2Kinds.Identity, Jfs2Kinds.Position, Jfs2Kinds.ObjectPosition };
 
     private sealed class Building
     {
@@ -64,7 +68,7 @@ public sealed class Jfs2Scene
         // microsecond is 10 ticks.
         var scene = new Jfs2Scene
         {
-            StartUtc = DateTime.UnixEpoch.AddTicks(reader.Header.StartUtcMicroseconds * 10), Metadata = reader.Header.Metadata,
+            StartUtc = DateTime.UnixEpoch.AddTicks(reader.Header.StartUtcMicroseconds * TimeSpan.TicksPerMicrosecond), Metadata = reader.Header.Metadata,
         };
         var notes = scene.Notes;
         void Note(string text)
@@ -76,7 +80,7 @@ public sealed class Jfs2Scene
         var order = new List<uint>();
         var skipped = new Dictionary<string, int>();
         var unreadable = 0;
-        var moved = 0;
+        var identityChanges = 0;
         var discontinuity = false;
         var damaged = new HashSet<uint>();  // tracks with unreadable records, until their next snapshot
         var positionCodec = new PositionV1Codec();
@@ -128,7 +132,7 @@ public sealed class Jfs2Scene
                     var time = record.Time / 1_000_000.0;
                     switch (kind.Name)
                     {
-                        case "track-open":
+                        case Jfs2Kinds.TrackOpen:
                             // A repeated track-open keeps the first one, so order holds each track
                             // once, in the order it first appeared.
                             if (!tracks.ContainsKey(record.Track))
@@ -137,7 +141,7 @@ public sealed class Jfs2Scene
                                 order.Add(record.Track);
                             }
                             break;
-                        case "identity":
+                        case Jfs2Kinds.Identity:
                         {
                             if (!tracks.TryGetValue(record.Track, out var building)) break;
                             var identity = identityCodec.Decode(record.Body.Span);
@@ -156,39 +160,39 @@ public sealed class Jfs2Scene
                                 var frameTime = record.IsSnapshot ? Math.Max(time, building.LastTime) : time;
                                 building.Add(new SceneIdentityFrame(frameTime, identity));
                                 building.Latest = identity;
-                                moved++;
+                                identityChanges++;
                             }
                             break;
                         }
-                        case "position":
+                        case Jfs2Kinds.Position:
                             // A snapshot position no later than the last frame would put the track
                             // back in time or repeat it, so it is dropped; live positions are
                             // always added.
-                            if (tracks.TryGetValue(record.Track, out var onGround) && (!record.IsSnapshot || time > onGround.LastTime))
+                            if (tracks.TryGetValue(record.Track, out var positionTrack) && (!record.IsSnapshot || time > positionTrack.LastTime))
                             {
-                                onGround.Add(new ScenePositionFrame(time, positionCodec.Decode(record.Body.Span)));
-                                onGround.PositionCount++;
+                                positionTrack.Add(new ScenePositionFrame(time, positionCodec.Decode(record.Body.Span)));
+                                positionTrack.PositionCount++;
                             }
                             break;
-                        case "object-position":
-                            if (tracks.TryGetValue(record.Track, out var moving) && (!record.IsSnapshot || time > moving.LastTime))
+                        case Jfs2Kinds.ObjectPosition:
+                            if (tracks.TryGetValue(record.Track, out var objectTrack) && (!record.IsSnapshot || time > objectTrack.LastTime))
                             {
-                                moving.Add(new SceneObjectPositionFrame(time, ObjectPositionV1Codec.Decode(record.Body.Span)));
-                                moving.PositionCount++;
+                                objectTrack.Add(new SceneObjectPositionFrame(time, ObjectPositionV1Codec.Decode(record.Body.Span)));
+                                objectTrack.PositionCount++;
                             }
                             break;
-                        case "variables":
-                            if (tracks.TryGetValue(record.Track, out var listening))
+                        case Jfs2Kinds.Variables:
+                            if (tracks.TryGetValue(record.Track, out var variablesTrack))
                             {
-                                var frameTime = record.IsSnapshot ? Math.Max(time, listening.LastTime) : time;
-                                listening.Add(new SceneVariablesFrame(frameTime, variablesCodec.Decode(record.Body.Span)));
+                                var frameTime = record.IsSnapshot ? Math.Max(time, variablesTrack.LastTime) : time;
+                                variablesTrack.Add(new SceneVariablesFrame(frameTime, variablesCodec.Decode(record.Body.Span)));
                             }
                             break;
-                        case "event":
-                            if (tracks.TryGetValue(record.Track, out var heard))
+                        case Jfs2Kinds.Event:
+                            if (tracks.TryGetValue(record.Track, out var eventTrack))
                             {
                                 var ev = eventCodec.Decode(record.Body.Span);
-                                heard.Add(new SceneEventFrame(time, ev.EventId, ev.Data));
+                                eventTrack.Add(new SceneEventFrame(time, ev.EventId, ev.Data));
                             }
                             break;
                     }
@@ -206,7 +210,7 @@ public sealed class Jfs2Scene
         foreach (var damage in reader.Damage) Note($"Damaged recording: {damage.Message} (at byte {damage.Offset}).");
         if (unreadable > 0) Note($"{unreadable} records could not be read and were skipped.");
         // Identity changes are ordinary, so they go into Notes but not Warnings.
-        if (moved > 0) notes.Add($"{moved} identity changes (callsign, model) during tracks.");
+        if (identityChanges > 0) notes.Add($"{identityChanges} identity changes (callsign, model) during tracks.");
         foreach (var (named, count) in skipped.OrderBy(pair => pair.Key)) Note($"{count} '{named}' records were skipped; this build does not play them yet.");
 
         foreach (var id in order)
@@ -226,8 +230,8 @@ public sealed class Jfs2Scene
         {
             // Skipped records are named "kind vN"; if an essential kind was among them, a newer
             // version is what is missing and the message says so.
-            var behindYou = skipped.Keys.Any(key => Essential.Any(name => key.StartsWith(name + " v", StringComparison.Ordinal)));
-            throw new InvalidOperationException(behindYou
+            var needsNewer = skipped.Keys.Any(key => Essential.Any(name => key.StartsWith(name + " v", StringComparison.Ordinal)));
+            throw new InvalidOperationException(needsNewer
                 ? "This recording needs a newer version of JoinFS to play: " + string.Join(" ", notes)
                 : "This recording holds nothing that can be played. " + string.Join(" ", notes));
         }

@@ -75,7 +75,7 @@ namespace JoinFS.Recording
             {
                 throw new InvalidDataException("This is not a JoinFS recording: the file is empty.");
             }
-            // The version is the first two bytes, little-endian as BinaryConverter reads it on the
+            // The version is the first two bytes, little-endian as BitConverter reads it on the
             // usual platforms.
             short version = BitConverter.ToInt16(bytes, 0);
             if (version < OldestVersion)
@@ -134,7 +134,7 @@ namespace JoinFS.Recording
             // The length is the latest last-frame time over all tracks; an empty track counts as
             // 0. With tracks ending at 120 s and 300 s and endedUtc 12:05:00, the scene starts at
             // 12:00:00.
-            double length = tracks.Count == 0 ? 0 : tracks.Max(t => (double?)t.Frames.LastOrDefault()?.Time ?? 0);
+            double length = tracks.Count == 0 ? 0 : tracks.Max(t => t.Frames.LastOrDefault()?.Time ?? 0);
             scene.Initialise(
                 endedUtc is DateTime ended ? ended.AddSeconds(-length) : DateTime.UnixEpoch);
             return new Result(scene, version, layout);

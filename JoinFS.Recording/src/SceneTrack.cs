@@ -49,11 +49,11 @@ public sealed class SceneTrack
                 case ScenePositionFrame or SceneObjectPositionFrame:
                     position = Frames[next];
                     break;
-                case SceneIdentityFrame id:
-                    identity = id.Identity;
+                case SceneIdentityFrame identityFrame:
+                    identity = identityFrame.Identity;
                     break;
-                case SceneVariablesFrame v:
-                    (var ints, var reals, var strings) = v.ByKind();
+                case SceneVariablesFrame variablesFrame:
+                    (var ints, var reals, var strings) = variablesFrame.ByKind();
                     Merge(ref integers, ints);
                     Merge(ref floats, reals);
                     Merge(ref texts, strings);
@@ -88,8 +88,7 @@ public sealed class SceneTrack
         {
             // Frames are records, so the shifted frame is a new value put back in place, not an
             // edit of the old one.
-            var shifted = Frames[index] with { Time = Frames[index].Time + seconds };
-            Frames[index] = shifted;
+            Frames[index] = Frames[index] with { Time = Frames[index].Time + seconds };
         }
     }
 
@@ -108,7 +107,7 @@ public sealed class SceneTrack
         Identity = state.Identity;
         // The carried-over variables go in first, at the trim time, so after the shift they sit at
         // zero ahead of any later change.
-        if ((state.Integers != null || state.Floats != null) || state.Strings != null)
+        if (state.Integers != null || state.Floats != null || state.Strings != null)
         {
             Frames.Add(new SceneVariablesFrame(time, new VariableSyncUpdate { Entries = SceneVariablesFrame.Entries(state.Integers, state.Floats, state.Strings) }));
         }
@@ -117,8 +116,7 @@ public sealed class SceneTrack
         // from the start.
         if (state.Position != null && !tail.Exists(frame => frame.Time == time && IsPosition(frame)))
         {
-            var position = state.Position with { Time = time };
-            Frames.Add(position);
+            Frames.Add(state.Position with { Time = time });
         }
         Frames.AddRange(tail);
         // For example, trimming at 12.5 s turns a frame at 14.0 s into one at 1.5 s, and the

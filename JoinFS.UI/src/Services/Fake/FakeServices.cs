@@ -39,7 +39,7 @@ public sealed class FakeVariablesCatalog : IVariablesCatalog
         // Seeding from the defaults keeps earlier GetFiles results valid. Adding "A.txt" to a
         // model with no entry gives Plane.txt, SingleProp.txt, A.txt.
         if (!_files.TryGetValue(model, out var list))
-            _files[model] = list = Defaults.ToList(); // editing a never-seen category starts from its defaults
+            _files[model] = list = Defaults.ToList(); // editing a never-seen model starts from its defaults
         list.AddRange(files);
     }
 
@@ -182,7 +182,7 @@ public sealed class FakeMonitorSource : IMonitorSource
 
     public bool ShowNetwork { get; set; } = true;
 
-    public System.Collections.Generic.IReadOnlyList<string> GetLogLines() => _lines.ToArray();
+    public IReadOnlyList<string> GetLogLines() => _lines.ToArray();
 
     public int? FramesPerSecond => 48;
 
@@ -208,7 +208,7 @@ public sealed class FakeUpdateChecker : IUpdateChecker
 /// <summary>
 /// Holds its own scan state and records each scan instead of running it.
 /// </summary>
-public sealed class FakeXPlaneScanSource : IXPlaneScanSource, IXPlaneInstalls
+public sealed class FakeXPlaneScanSource : IXPlaneScanSource
 {
     public List<string> SavedFolders { get; } = [];
 
@@ -241,10 +241,10 @@ public sealed class FakeXPlaneScanSource : IXPlaneScanSource, IXPlaneInstalls
         string.IsNullOrWhiteSpace(xplaneFolder)
             ? Array.Empty<CslPackInfo>()
             : new List<CslPackInfo>(
-                new (string, int)[]
+                new (string Name, int ModelCount)[]
                 {
                     ("X-CSL", 14), ("Bluebell", 6), ("IVAO_CSL", 9),
-                }.Select(p => new CslPackInfo(p.Item1, p.Item2, !UnlinkedPacks.Contains(p.Item1))));
+                }.Select(p => new CslPackInfo(p.Name, p.ModelCount, !UnlinkedPacks.Contains(p.Name))));
 
     /// <summary>
     /// Matched by exact pack name; adding "Bluebell" makes only that pack report false.
@@ -337,7 +337,7 @@ public sealed class FakeModelScanSource : IModelScanSource
 }
 
 /// <summary>Stands in for the plugin installer: records each install instead of copying anything.</summary>
-public sealed class FakeXPlanePluginInstaller : IXPlanePluginInstaller, IXPlaneInstalls
+public sealed class FakeXPlanePluginInstaller : IXPlanePluginInstaller
 {
     public List<string> Installed { get; } = [];
 

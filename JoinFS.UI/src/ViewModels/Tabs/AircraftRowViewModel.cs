@@ -54,10 +54,10 @@ public sealed partial class AircraftRowViewModel : ObservableObject
 
     public string AutomationName => Loc.F("{0}, {1}", Aircraft.Callsign, Status);
 
-    public string Code => Aircraft.Squawk;
+    public string Squawk => Aircraft.Squawk;
 
     /// <summary>The bearing to the aircraft, with its distance when known.</summary>
-    public string Header => Aircraft.Bearing is not { } bearing ? ""
+    public string Bearing => Aircraft.Bearing is not { } bearing ? ""
         : Aircraft.DistanceNm is { } distance ? Loc.F("{0:0}° {1:0.#} nm", bearing, distance)
         : Loc.F("{0:0}°", bearing);
 

@@ -1,10 +1,4 @@
-using global::Avalonia.Collections;
-using JoinFS.UI.Localization;
-using global::Avalonia;
-using global::Avalonia.Input;
-using global::Avalonia.Layout;
-using global::Avalonia.Media;
-
+using Avalonia.Controls;
 
 namespace JoinFS.UI.Views.Overlays
 {
@@ -12,7 +6,7 @@ namespace JoinFS.UI.Views.Overlays
     /// Code-behind only loads the XAML; all state and commands come from the VariablesOverlayViewModel
     /// bound as DataContext.
     /// </summary>
-    public partial class VariablesView : global::Avalonia.Controls.UserControl
+    public partial class VariablesView : UserControl
     {
         /// <summary>
         /// Passing true loads the XAML, which builds the visual tree.

@@ -20,10 +20,10 @@ namespace JoinFS.UI.Views.Tabs
             InitializeComponent();
             // Tunnel routing lets this handler see the press before the row button does, so a
             // double-click can be claimed before the button's own click handling runs.
-            AddHandler(InputElement.PointerPressedEvent, OnPointerPressed, RoutingStrategies.Tunnel, handledEventsToo: false);
+            AddHandler(InputElement.PointerPressedEvent, OnRowDoubleClick, RoutingStrategies.Tunnel, handledEventsToo: false);
         }
 
-        private async void OnPointerPressed(object? sender, PointerPressedEventArgs e)
+        private async void OnRowDoubleClick(object? sender, PointerPressedEventArgs e)
         {
             if (e.ClickCount != 2 || !e.GetCurrentPoint(this).Properties.IsLeftButtonPressed)
                 return;

@@ -10,23 +10,22 @@ using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings;
 using JoinFS.UI.Localization;
 using JoinFS.UI.ViewModels.Tabs;
-using CompiledAvaloniaXaml;
 
 namespace JoinFS.UI.Views.Tabs
 {
     public partial class SettingsView
     {
-        private partial class XamlClosure_21
+        private partial class ItemBuilders
         {
             /// <summary>
             /// The panel lets the swatches wrap onto new lines when the width runs out.
             /// </summary>
-            public static object Build_1(IServiceProvider serviceProvider)
+            public static object BuildSwatchPanel(IServiceProvider serviceProvider)
             {
                 return new WrapPanel();
             }
 
-            public static object Build_2(IServiceProvider serviceProvider)
+            public static object BuildSwatch(IServiceProvider serviceProvider)
             {
                 // A fixed 24×24 size with zero padding keeps every swatch the same size. The right
                 // and bottom margins of 6 space the swatches within the wrapping panel.
@@ -51,7 +50,7 @@ namespace JoinFS.UI.Views.Tabs
                         .Ancestor(typeof(ItemsControl), 0)
                         .Property(StyledElement.DataContextProperty, PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)
                         .TypeCast<SimulatorSettingsViewModel>()
-                        .Property(XamlIlHelpers.czl(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                        .Property(ItemProperties.PickColorCommand(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                         .Build()));
                 // An empty path binds the item itself, so the clicked colour is passed to the
                 // shared command as its parameter.
@@ -59,17 +58,17 @@ namespace JoinFS.UI.Views.Tabs
                 return button;
             }
 
-            public static object Build_3(IServiceProvider serviceProvider)
+            public static object BuildMapStyleName(IServiceProvider serviceProvider)
             {
                 var textBlock = new TextBlock();
                 textBlock.Bind(TextBlock.TextProperty, new CompiledBindingExtension(
                     new CompiledBindingPathBuilder(1)
-                        .Property(XamlIlHelpers.daz(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                        .Property(ItemProperties.MapStyleName(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                         .Build()));
                 return textBlock;
             }
 
-            public static object Build_4(IServiceProvider serviceProvider)
+            public static object BuildShortcutRow(IServiceProvider serviceProvider)
             {
                 var border = new Border();
                 border.Bind(Border.BorderBrushProperty, new DynamicResourceExtension("BorderSoftBrush"));
@@ -91,11 +90,11 @@ namespace JoinFS.UI.Views.Tabs
                 Grid.SetColumn(checkBox, 0);
                 checkBox.Bind(ToggleButton.IsCheckedProperty, new CompiledBindingExtension(
                     new CompiledBindingPathBuilder(1)
-                        .Property(XamlIlHelpers.dbr(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                        .Property(ItemProperties.ShortcutEnabled(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                         .Build()));
                 checkBox.Bind(ContentControl.ContentProperty, new CompiledBindingExtension(
                     new CompiledBindingPathBuilder(1)
-                        .Property(XamlIlHelpers.dbt(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                        .Property(ItemProperties.ShortcutLabel(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                         .Build()));
 
                 var valueText = new TextBlock();
@@ -103,7 +102,7 @@ namespace JoinFS.UI.Views.Tabs
                 Grid.SetColumn(valueText, 1);
                 valueText.Bind(TextBlock.TextProperty, new CompiledBindingExtension(
                     new CompiledBindingPathBuilder(1)
-                        .Property(XamlIlHelpers.dbv(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                        .Property(ItemProperties.ShortcutCombination(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                         .Build()));
                 valueText.Classes.Add("mono");
                 // The brush is looked up dynamically, so the muted colour follows theme changes at
@@ -120,7 +119,7 @@ namespace JoinFS.UI.Views.Tabs
                 changeButton.VerticalAlignment = VerticalAlignment.Center;
                 changeButton.Bind(Button.CommandProperty, new CompiledBindingExtension(
                     new CompiledBindingPathBuilder(1)
-                        .Property(XamlIlHelpers.dbx(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                        .Property(ItemProperties.ShortcutChangeCommand(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                         .Build()));
                 // The "Change…" text may come back either as a binding or as a fixed value. A
                 // binding is attached so the label can follow the current language; any other
@@ -144,30 +143,30 @@ namespace JoinFS.UI.Views.Tabs
     /// The properties the compiled bindings of the settings rows above read, each as the binding
     /// path's property info: the name (for change notification), getter, setter and type.
     /// </summary>
-    internal static class XamlIlHelpers
+    internal static class ItemProperties
     {
         /// <summary>SimulatorSettingsViewModel.PickColorCommand, the command every swatch shares.</summary>
-        public static IPropertyInfo czl() => new ClrPropertyInfo(nameof(SimulatorSettingsViewModel.PickColorCommand),
+        public static IPropertyInfo PickColorCommand() => new ClrPropertyInfo(nameof(SimulatorSettingsViewModel.PickColorCommand),
             o => ((SimulatorSettingsViewModel)o).PickColorCommand, null, typeof(ICommand));
 
         /// <summary>MapStyleOption.Name, the text of a map style in the picker.</summary>
-        public static IPropertyInfo daz() => new ClrPropertyInfo(nameof(MapStyleOption.Name),
+        public static IPropertyInfo MapStyleName() => new ClrPropertyInfo(nameof(MapStyleOption.Name),
             o => ((MapStyleOption)o).Name, null, typeof(string));
 
         /// <summary>ShortcutRowViewModel.Enabled, read and written by the row's check box.</summary>
-        public static IPropertyInfo dbr() => new ClrPropertyInfo(nameof(ShortcutRowViewModel.Enabled),
+        public static IPropertyInfo ShortcutEnabled() => new ClrPropertyInfo(nameof(ShortcutRowViewModel.Enabled),
             o => ((ShortcutRowViewModel)o).Enabled, (o, v) => ((ShortcutRowViewModel)o).Enabled = v is true, typeof(bool));
 
         /// <summary>ShortcutRowViewModel.Label, the action named beside the check box.</summary>
-        public static IPropertyInfo dbt() => new ClrPropertyInfo(nameof(ShortcutRowViewModel.Label),
+        public static IPropertyInfo ShortcutLabel() => new ClrPropertyInfo(nameof(ShortcutRowViewModel.Label),
             o => ((ShortcutRowViewModel)o).Label, null, typeof(string));
 
         /// <summary>ShortcutRowViewModel.Combination, the key combination shown in the row.</summary>
-        public static IPropertyInfo dbv() => new ClrPropertyInfo(nameof(ShortcutRowViewModel.Combination),
+        public static IPropertyInfo ShortcutCombination() => new ClrPropertyInfo(nameof(ShortcutRowViewModel.Combination),
             o => ((ShortcutRowViewModel)o).Combination, null, typeof(string));
 
         /// <summary>ShortcutRowViewModel.ChangeCommand, behind the row's "Change…" link.</summary>
-        public static IPropertyInfo dbx() => new ClrPropertyInfo(nameof(ShortcutRowViewModel.ChangeCommand),
+        public static IPropertyInfo ShortcutChangeCommand() => new ClrPropertyInfo(nameof(ShortcutRowViewModel.ChangeCommand),
             o => ((ShortcutRowViewModel)o).ChangeCommand, null, typeof(ICommand));
     }
 }

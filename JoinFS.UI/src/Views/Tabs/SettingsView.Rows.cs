@@ -50,7 +50,7 @@ public partial class SettingsView : UserControl
     }
 
     /// <summary>A list entry: name with a "BUILT-IN" badge, its path, and a remove link on the right.</summary>
-    private static Border InfoRow_Builtin(IServiceProvider services)
+    private static Border VariableFileRow(IServiceProvider services)
     {
         var name = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
         name.Bind(TextBlock.TextProperty, new Binding("Name"));

@@ -38,7 +38,7 @@ public partial class SettingsView : UserControl
         };
     }
 
-    /// <summary>The list rows come from the builders in SettingsView.2/.3 and Avalonia.Generated.cs.</summary>
+    /// <summary>The list rows come from the builders in SettingsView.Rows.cs, SettingsView.SettingField.cs and SettingsView.ItemBuilders.cs.</summary>
     private void SetRowTemplates()
     {
         // The builders' localized texts need no services.
@@ -50,12 +50,12 @@ public partial class SettingsView : UserControl
             field.Bind(IsVisibleProperty, new Binding(nameof(ProfileFieldViewModel.IsEditing)));
             return new StackPanel { Spacing = 6, Children = { InfoRow(services), field } };
         });
-        Swatches.ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)XamlClosure_21.Build_1(services));
-        Swatches.ItemTemplate = new FuncDataTemplate<ISolidColorBrush>((_, _) => (Control)XamlClosure_21.Build_2(services));
-        MapStylePicker.ItemTemplate = new FuncDataTemplate<MapStyleOption>((_, _) => (Control)XamlClosure_21.Build_3(services));
-        ShortcutRows.ItemTemplate = new FuncDataTemplate<ShortcutRowViewModel>((_, _) => (Control)XamlClosure_21.Build_4(services));
+        Swatches.ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)ItemBuilders.BuildSwatchPanel(services));
+        Swatches.ItemTemplate = new FuncDataTemplate<ISolidColorBrush>((_, _) => (Control)ItemBuilders.BuildSwatch(services));
+        MapStylePicker.ItemTemplate = new FuncDataTemplate<MapStyleOption>((_, _) => (Control)ItemBuilders.BuildMapStyleName(services));
+        ShortcutRows.ItemTemplate = new FuncDataTemplate<ShortcutRowViewModel>((_, _) => (Control)ItemBuilders.BuildShortcutRow(services));
         VariableRows.ItemsPanel = new FuncTemplate<Panel?>(() => RowsPanel(services));
-        VariableRows.ItemTemplate = new FuncDataTemplate<VariableFileRowViewModel>((_, _) => InfoRow_Builtin(services));
+        VariableRows.ItemTemplate = new FuncDataTemplate<VariableFileRowViewModel>((_, _) => VariableFileRow(services));
     }
 
     private void OnSettingsChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
