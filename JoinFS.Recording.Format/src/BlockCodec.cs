@@ -29,7 +29,7 @@ sealed class Block
     public byte[] Data { get; }
 
     /// <summary>Body length as given in the head.</summary>
-    public int BodyLength => Data.Length - 9;
+    public int BodyLength => Data.Length - Jfs2.BlockOverhead;
 
     /// <summary>Whole block length, for the seek table.</summary>
     public int Size => Data.Length;
@@ -72,7 +72,7 @@ static class BlockCodec
         Span<byte> head = stackalloc byte[5];
         // Nine bytes is the smallest possible block (head plus CRC, empty body), so anything
         // shorter than that before the limit is truncated.
-        if (offset + 9 > limit || !TryReadExactly(s, offset, head))
+        if (offset + Jfs2.BlockOverhead > limit || !TryReadExactly(s, offset, head))
             return BlockStatus.Truncated;
 
         type = head[0];
@@ -80,11 +80,11 @@ static class BlockCodec
 
         // Bodies over 64 MiB are refused before any allocation, so a damaged length field cannot
         // make Read allocate gigabytes.
-        if (length > 67108864u)
+        if (length > Jfs2.MaxBlockLength)
             return BlockStatus.TooLong;
         // The whole block, including its CRC, must end at or before the limit; offset plus 9 plus
         // length cannot overflow a long because length is capped above.
-        if (offset + 9 + length > limit)
+        if (offset + Jfs2.BlockOverhead + length > limit)
             return BlockStatus.Truncated;
 
         return BlockStatus.Ok;
@@ -99,7 +99,7 @@ static class BlockCodec
             return head;
 
         // The cast is safe because PeekHead has already capped length at 64 MiB.
-        byte[] data = new byte[9 + (int)length];
+        byte[] data = new byte[Jfs2.BlockOverhead + (int)length];
         if (!TryReadExactly(s, offset, data))
             return BlockStatus.Truncated;
 
@@ -134,8 +134,8 @@ static class BlockCodec
 
         // Format 1.0 with no required or optional feature bits; ParseHeader reads these four
         // fields back in the same order.
-        w.U8(1);
-        w.U8(0);
+        w.U8(Jfs2.FormatMajor);
+        w.U8(Jfs2.FormatMinor);
         w.U32(0);
         w.U32(0);
         w.I64(h.StartUtcMicroseconds);

@@ -79,7 +79,7 @@ ref struct ByteReader
     {
         ulong length = VarInt();
         // The cap matches the one in ByteWriter.String and keeps the int cast below in range.
-        if (length > 65535)
+        if (length > Jfs2.MaxString)
             throw new BodyException("String is longer than 65,535 bytes.");
         return Lenient.GetString(Bytes((int)length));
     }

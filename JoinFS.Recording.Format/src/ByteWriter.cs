@@ -67,7 +67,7 @@ sealed class ByteWriter
     public void String(string s)
     {
         int length = Strict.GetByteCount(s);       // throws on an unpaired surrogate
-        if (length > 65535)
+        if (length > Jfs2.MaxString)
             throw new ArgumentException($"A string of {length} bytes is longer than 65535.");
         VarInt((ulong)length);
         Strict.GetBytes(s, Grow(length));

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
-using JoinFS.Recording.Format;
 
 namespace JoinFS.Recording.Format;
 
@@ -19,18 +18,18 @@ static class ChunkCodec
         ReadOnlySpan<byte> body = block.Body;
         // 30 bytes is the fixed ChunkHeader part that ParseChunkHeader reads; a shorter body would
         // throw out of the scan.
-        if (body.Length < 30)
+        if (body.Length < Jfs2.ChunkHeaderLength)
         {
             damage.Add(new Jfs2Damage(DamageKind.ChunkData, offset, "Chunk block is shorter than its fixed part."));
             return null;
         }
 
         ChunkHeader h = BlockCodec.ParseChunkHeader(body);
-        ReadOnlyMemory<byte> stored = block.BodyMemory[30..];
+        ReadOnlyMemory<byte> stored = block.BodyMemory[Jfs2.ChunkHeaderLength..];
 
         // This uses the same 64 MiB cap as the block length, so a damaged header cannot force a
         // huge inflate buffer.
-        if (h.UncompressedLength > 67108864u)
+        if (h.UncompressedLength > Jfs2.MaxUncompressedChunk)
         {
             damage.Add(new Jfs2Damage(DamageKind.ChunkData, offset, $"Chunk claims {h.UncompressedLength} uncompressed bytes."));
             return null;
@@ -42,7 +41,7 @@ static class ChunkCodec
             case ChunkCompression.None:
                 // For uncompressed chunks the bytes after the fixed part must be exactly the
                 // claimed length.
-                if (stored.Length != (long)h.UncompressedLength)
+                if (stored.Length != h.UncompressedLength)
                 {
                     damage.Add(new Jfs2Damage(DamageKind.ChunkData, offset, "Stored chunk length differs from UncompressedLength."));
                     return null;

@@ -26,7 +26,7 @@ public static class Jfs2
     /// </summary>
     public const int FooterLength = 20;
 
-    /// <remarks>u32 length + u8 type + u32 CRC.</remarks>
+    /// <remarks>u8 type + u32 length + u32 CRC.</remarks>
     public const int BlockOverhead = 9;
 
     public const int ChunkHeaderLength = 30;
@@ -43,7 +43,7 @@ public static class Jfs2
     /// </summary>
     public const int MaxUncompressedChunk = 64 * 1024 * 1024;
     /// <summary>
-    /// Largest string length that fits in an unsigned 16-bit length prefix.
+    /// Largest string length in UTF-8 bytes; the length itself is written as a VarInt.
     /// </summary>
     public const int MaxString = 65535;
 

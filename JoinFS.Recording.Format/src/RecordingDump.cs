@@ -21,7 +21,7 @@ public static class RecordingDump
 		o.WriteLine($"JFS2 edition {h.FormatMajor}.{h.FormatMinor}, {(r.IsFinished ? "finished" : "UNFINISHED")}");
 		// The header start time is in microseconds and a tick is 100 ns, so it is multiplied by
 		// 10; 1_500_000 µs becomes 15_000_000 ticks, 1.5 s after the Unix epoch.
-		o.WriteLine($"start {DateTimeOffset.UnixEpoch.AddTicks(h.StartUtcMicroseconds * 10):u}");
+		o.WriteLine($"start {DateTimeOffset.UnixEpoch.AddTicks(h.StartUtcMicroseconds * TimeSpan.TicksPerMicrosecond):u}");
 		foreach (KeyValuePair<string, string> kv in h.Metadata) o.WriteLine($"  {kv.Key} = {kv.Value}");
 		o.WriteLine("kinds");
 		foreach (KindBinding kind in r.Kinds.OrderBy(k => k.Id)) o.WriteLine($"  {kind.Id} {kind.Name} v{kind.Version}");

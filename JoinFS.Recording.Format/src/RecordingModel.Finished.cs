@@ -26,7 +26,7 @@ internal sealed partial class RecordingModel
 
 		// The Index block must fill the space between its offset and the footer exactly.
 		if (BlockCodec.Read(s, indexOffset, indexEnd, out Block? index) != BlockStatus.Ok
-			|| index!.Type != 4 || indexOffset + index.Size != indexEnd)
+			|| (BlockType)index!.Type != BlockType.Index || indexOffset + index.Size != indexEnd)
 			return false;
 		List<ChunkInfo> chunks;
 		List<TrackInfo> tracks;
@@ -42,12 +42,12 @@ internal sealed partial class RecordingModel
 		while (pos < indexOffset)
 		{
 			if (BlockCodec.PeekHead(s, pos, indexOffset, out byte type, out uint bodyLength) != BlockStatus.Ok) return false;
-			switch (type)
+			switch ((BlockType)type)
 			{
-				case 1:
-				case 2:
-				case 4:
-				case 5:
+				case BlockType.Header:
+				case BlockType.Schema:
+				case BlockType.Index:
+				case BlockType.Attach:
 				{
 					BlockStatus st = BlockCodec.Read(s, pos, indexOffset, out Block? blk);
 					// As in the scan, a block that fails its CRC (a damaged type byte included) is
@@ -59,9 +59,9 @@ internal sealed partial class RecordingModel
 					}
 					if (st != BlockStatus.Ok) return false;
 					// A second Header or an Index before the last is left to the scan to report.
-					if (type == 1 || type == 4) return false;
-					if (type == 2 && !TryBind(kinds, blk!.Body, pos, null)) return false;
-					if (type == 5)
+					if ((BlockType)type is BlockType.Header or BlockType.Index) return false;
+					if ((BlockType)type == BlockType.Schema && !TryBind(kinds, blk!.Body, pos, null)) return false;
+					if ((BlockType)type == BlockType.Attach)
 					{
 						try { attachments.Add(BlockCodec.ParseAttach(blk!.Body)); }
 						catch (BodyException) { return false; }
@@ -69,7 +69,7 @@ internal sealed partial class RecordingModel
 					break;
 				}
 			}
-			pos += 9 + bodyLength;
+			pos += Jfs2.BlockOverhead + bodyLength;
 		}
 		foreach (KindBinding k in kinds.Values) Kinds[k.Id] = k;
 		Attachments.AddRange(attachments);

@@ -30,14 +30,14 @@ internal sealed partial class RecordingModel
 	public static RecordingModel Load(Stream s)
 	{
 		long length = s.Length;
-		Span<byte> sig = stackalloc byte[8];
+		Span<byte> sig = stackalloc byte[Jfs2.MagicLength];
 		// The file must be at least 8 bytes and open with the magic; anything else is rejected
 		// before any block is read.
-		if (!(length >= 8 && BlockCodec.TryReadExactly(s, 0, sig)) || !sig.SequenceEqual(Jfs2.Magic))
+		if (!(length >= Jfs2.MagicLength && BlockCodec.TryReadExactly(s, 0, sig)) || !sig.SequenceEqual(Jfs2.Magic))
 			throw new Jfs2FormatException(Jfs2Failure.NotJfs2, "Not a JFS2 file.");
 
-		BlockStatus st = BlockCodec.Read(s, 8, length, out Block header);
-		if (st != BlockStatus.Ok || header.Type != 1)
+		BlockStatus st = BlockCodec.Read(s, Jfs2.MagicLength, length, out Block header);
+		if (st != BlockStatus.Ok || (BlockType)header.Type != BlockType.Header)
 			throw new Jfs2FormatException(Jfs2Failure.HeaderDamaged, "The header block is missing or damaged.");
 
 		RecordingHeader parsed;
@@ -45,14 +45,14 @@ internal sealed partial class RecordingModel
 		catch (BodyException ex) { throw new Jfs2FormatException(Jfs2Failure.HeaderDamaged, "The header block is damaged: " + ex.Message); }
 		// Only major version 1 is read, and any required feature bit makes the file unreadable,
 		// since records it relies on could not be understood.
-		if (parsed.FormatMajor != 1)
+		if (parsed.FormatMajor != Jfs2.FormatMajor)
 			throw new Jfs2FormatException(Jfs2Failure.UnsupportedMajor, $"Format major version {parsed.FormatMajor} is not supported.");
 		if (parsed.RequiredFeatures != 0)
 			throw new Jfs2FormatException(Jfs2Failure.UnsupportedFeatures, "The file requires features this build does not have.");
 
 		// The header block follows the 8-byte magic, so the first block after it starts at 8 plus
 		// the header block size.
-		RecordingModel model = new() { Header = parsed, HeaderEnd = 8 + header.Size };
+		RecordingModel model = new() { Header = parsed, HeaderEnd = Jfs2.MagicLength + header.Size };
 		model.ValidEnd = model.HeaderEnd;
 
 		// A file without a usable finished Index is read by the recovery scan instead.
@@ -83,10 +83,10 @@ internal sealed partial class RecordingModel
 		Span<byte> sig = stackalloc byte[8];
 		// A trailing end marker takes the last 20 bytes; they are left out of the scan so they are
 		// not read as a block.
-		if (length - 20 >= HeaderEnd && BlockCodec.TryReadExactly(s, length - 8, sig)
+		if (length - Jfs2.FooterLength >= HeaderEnd && BlockCodec.TryReadExactly(s, length - 8, sig)
 			&& sig.SequenceEqual(Jfs2.EndMagic))
 		{
-			scanEnd = length - 20;
+			scanEnd = length - Jfs2.FooterLength;
 		}
 
 		Dictionary<uint, ScanTrack> tracks = new();
@@ -114,15 +114,15 @@ internal sealed partial class RecordingModel
 				continue;
 			}
 
-			switch (blk.Type)
+			switch ((BlockType)blk.Type)
 			{
-				case 1:
+				case BlockType.Header:
 					Damage.Add(new Jfs2Damage(DamageKind.UnexpectedBlock, pos, "A second Header block was ignored."));
 					break;
-				case 2:
+				case BlockType.Schema:
 					TryBind(Kinds, blk.Body, pos, Damage);
 					break;
-				case 3:
+				case BlockType.Chunk:
 				{
 					RecordChunk? chunk = ChunkCodec.Decode(blk, pos, Chunks.Count, Kinds.ContainsKey, Damage, skipped);
 					// A chunk that fails to decode also counts as a gap for the chunk after it.
@@ -135,14 +135,14 @@ internal sealed partial class RecordingModel
 					}
 					break;
 				}
-				case 5:
+				case BlockType.Attach:
 					try { Attachments.Add(BlockCodec.ParseAttach(blk.Body)); }
 					catch (BodyException) { Damage.Add(new Jfs2Damage(DamageKind.UnexpectedBlock, pos, "An Attach block did not parse and was ignored.")); }
 					break;
 			}
 			pos += blk.Size;
 			// Every block but an Index extends the valid part of the file.
-			if (blk.Type != 4) ValidEnd = pos;
+			if ((BlockType)blk.Type != BlockType.Index) ValidEnd = pos;
 		}
 
 		Tracks = ToTrackInfos(tracks);
@@ -180,7 +180,7 @@ internal sealed partial class RecordingModel
 			// Every record here has a bound kind, because chunks are decoded against
 			// Kinds.ContainsKey.
 			string name = Kinds[e.Kind].Name;
-			if (name == "track-open")
+			if (name == Jfs2.TrackOpenKind)
 			{
 				// Only a track-open starts a track; records for tracks never opened are ignored,
 				// and a second open does not reset one.
@@ -189,7 +189,7 @@ internal sealed partial class RecordingModel
 			}
 			if (!tracks.TryGetValue(e.Track, out ScanTrack t)) continue;
 			if (e.Time > t.Last) t.Last = e.Time;
-			if (name == "track-close") t.Open = false;
+			if (name == Jfs2.TrackCloseKind) t.Open = false;
 		}
 	}
 

@@ -84,7 +84,7 @@ public sealed class RecordingReader : IDisposable
 			_model.Damage.Add(new Jfs2Damage(st == BlockStatus.CrcFail ? DamageKind.BlockCrc : DamageKind.BlockTruncated, info.Offset, "A chunk could not be read."));
 			return false;
 		}
-		if (blk.Type != 3)
+		if ((BlockType)blk.Type != BlockType.Chunk)
 		{
 			_model.Damage.Add(new Jfs2Damage(DamageKind.UnexpectedBlock, info.Offset, "The Index points at a block that is not a chunk."));
 			return false;

@@ -16,7 +16,7 @@ namespace JoinFS.Recording.Format;
 public sealed class RecordingWriter : IDisposable
 {
   // The most one chunk payload may be.
-  const int MaxPayload = 67108834;
+  const int MaxPayload = Jfs2.MaxBlockLength - Jfs2.ChunkHeaderLength;
 
   // The most a record adds to a chunk beside its body.
   const int MaxRecordHeader = 25;
@@ -186,7 +186,7 @@ public sealed class RecordingWriter : IDisposable
         "A record may not be earlier than the TMin of the previous chunk.");
     CheckRoom(body.Length);
     WriterTrack? trackInfo = null;
-    bool opens = name == "track-open", closes = name == "track-close";
+    bool opens = name == Jfs2.TrackOpenKind, closes = name == Jfs2.TrackCloseKind;
     if (track == 0)
     {
       if (opens || closes) throw new ArgumentException(
@@ -315,8 +315,8 @@ public sealed class RecordingWriter : IDisposable
     var open = _tracks.Where(kv => kv.Value.Open).ToList();
     if (open.Count > 0)
     {
-      uint trackClose = _kinds.Values.FirstOrDefault(k => k.Name == "track-close")?.Id
-        ?? BindKind("track-close", 1);
+      uint trackClose = _kinds.Values.FirstOrDefault(k => k.Name == Jfs2.TrackCloseKind)?.Id
+        ?? BindKind(Jfs2.TrackCloseKind, 1);
       foreach (var kv in open)
         Add(trackClose, kv.Key, Math.Max(kv.Value.Last, _lastChunkTMin), default);
       EndChunk();
@@ -433,24 +433,24 @@ public sealed class RecordingWriter : IDisposable
   {
     var raw = job.Bytes!.AsSpan(0, job.Length);
     var body = raw;
-    byte flags = 0;
+    var compression = ChunkCompression.None;
     if (_compression == ChunkCompression.Deflate)
     {
       var deflated = ChunkCodec.Deflate(raw);
-      if (deflated.Length < raw.Length) { body = deflated; flags = 1; }
+      if (deflated.Length < raw.Length) { body = deflated; compression = ChunkCompression.Deflate; }
     }
     long chunkOffset = _position;
     _chunkBlock.Clear();
-    int len = _chunkBlock.BeginBlock(BlockType.Chunk);
+    int start = _chunkBlock.BeginBlock(BlockType.Chunk);
     _chunkBlock.I64(job.TMin);
     _chunkBlock.I64(job.TMax);
     _chunkBlock.U8(job.Keyframe ? (byte)1 : (byte)0);
-    _chunkBlock.U8(flags);
+    _chunkBlock.U8((byte)compression);
     _chunkBlock.U32((uint)job.SnapshotCount);
     _chunkBlock.U32((uint)job.RecordCount);
     _chunkBlock.U32((uint)raw.Length);   // the raw payload's length; the compressed one is the block's remainder
     _chunkBlock.Bytes(body);
-    _chunkBlock.EndBlock(len);
+    _chunkBlock.EndBlock(start);
     Write(_chunkBlock.Buffer, _chunkBlock.Length);
     _stream.Flush();
     _chunks.Add(new ChunkInfo(chunkOffset, job.TMin, job.TMax, job.Keyframe));
