@@ -99,9 +99,9 @@ public class ObjectsModelsTests
         var boat = objects.VisibleRows.Single(r => r.TechName == "Boat_Sail_Small");
         Assert.Equal((true, false), (tug.IsUnowned, tug.HasOwner));
         Assert.Equal((false, true), (boat.IsUnowned, boat.HasOwner));
-        tug.DefaultBroadcasting = false;
+        tug.Broadcast = false;
         objects.Poll();
-        Assert.False(tug.DefaultBroadcasting);
+        Assert.False(tug.Broadcast);
     }
 
     [Fact]

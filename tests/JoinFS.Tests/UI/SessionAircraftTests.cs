@@ -156,15 +156,15 @@ public class SessionAircraftTests
         Assert.Equal(["Plane.txt", "Airliner.txt", "A320.txt"], variables.VariableFiles);
 
         variables.SelectedVariableFile = "Airliner.txt";
-        variables.RemoveVariationCommand.Execute(null);
+        variables.RemoveFileCommand.Execute(null);
         platform.NextFiles = [Path.Combine(catalog.FilesFolder, "Mine.txt")];
-        await variables.AddVariationCommand.ExecuteAsync(null);
+        await variables.AddFilesCommand.ExecuteAsync(null);
         Assert.Equal(["Plane.txt", "A320.txt", "Mine.txt"], catalog.GetFiles("Fenix A320"));
 
         variables.SelectedVariableFile = "Mine.txt";
-        variables.EditVariationCommand.Execute(null);
+        variables.EditFileCommand.Execute(null);
         variables.SelectedVariableFile = "Plane.txt";
-        variables.EditVariationCommand.Execute(null);
+        variables.EditFileCommand.Execute(null);
         Assert.Equal([Path.Combine(catalog.FilesFolder, "Mine.txt")], platform.OpenedFiles);
         Assert.NotNull(variables.ErrorText);
 

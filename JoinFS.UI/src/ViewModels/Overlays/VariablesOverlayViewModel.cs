@@ -21,7 +21,7 @@ public sealed partial class VariablesOverlayViewModel : OverlayViewModel
     private bool _changed;
 
     [ObservableProperty]
-    [NotifyCanExecuteChangedFor(nameof(RemoveVariationCommand), nameof(EditVariationCommand))]
+    [NotifyCanExecuteChangedFor(nameof(RemoveFileCommand), nameof(EditFileCommand))]
     private string? _selectedVariableFile;
 
     [ObservableProperty] private string? _errorText;
@@ -48,7 +48,7 @@ public sealed partial class VariablesOverlayViewModel : OverlayViewModel
     /// <summary>The type and variation picker; null where the catalog picks models itself.</summary>
     public ModelPickerViewModel? Simple { get; }
 
-    public string ModelPath => _model;
+    public string ModelName => _model;
 
     public ObservableCollection<string> VariableFiles { get; } = new();
 
@@ -56,7 +56,7 @@ public sealed partial class VariablesOverlayViewModel : OverlayViewModel
     {
         if (e.PropertyName != nameof(ModelPickerViewModel.Selected)) return;
         _model = Simple!.ReplacementModel;
-        OnPropertyChanged(nameof(ModelPath));
+        OnPropertyChanged(nameof(ModelName));
         Reload();
     }
 
@@ -67,7 +67,7 @@ public sealed partial class VariablesOverlayViewModel : OverlayViewModel
     }
 
     [RelayCommand]
-    private async Task AddVariationAsync()
+    private async Task AddFilesAsync()
     {
         var picked = await _platform.PickFilesAsync(Loc.T("Add variable files"), true, ["*.txt"]);
         if (picked.Count == 0) return;
@@ -86,7 +86,7 @@ public sealed partial class VariablesOverlayViewModel : OverlayViewModel
     private bool HasSelection => SelectedVariableFile != null;
 
     [RelayCommand(CanExecute = nameof(HasSelection))]
-    private void RemoveVariation()
+    private void RemoveFile()
     {
         _catalog.RemoveFile(_model, VariableFiles.IndexOf(SelectedVariableFile!));
         _changed = true;
@@ -95,7 +95,7 @@ public sealed partial class VariablesOverlayViewModel : OverlayViewModel
 
     /// <summary>Built-in files ship with the program and are not edited.</summary>
     [RelayCommand(CanExecute = nameof(HasSelection))]
-    private void EditVariation()
+    private void EditFile()
     {
         var file = SelectedVariableFile!;
         if (_catalog.IsBuiltIn(file))

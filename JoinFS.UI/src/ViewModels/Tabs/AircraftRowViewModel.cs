@@ -70,7 +70,7 @@ public sealed partial class AircraftRowViewModel : ObservableObject
     public IReadOnlyList<ActionGroup> ActionGroups { get; private set; }
 
     [RelayCommand]
-    private void Open() => IsOpen = !IsOpen;
+    private void ToggleOpen() => IsOpen = !IsOpen;
 
     private IReadOnlyList<ActionGroup> Actions() =>
     [

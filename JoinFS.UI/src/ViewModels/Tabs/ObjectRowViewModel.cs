@@ -41,13 +41,13 @@ public sealed partial class ObjectRowViewModel : ObservableObject
 
     public string AccessibleName => $"{Title}, {Kind}";
 
-    public bool DefaultBroadcasting
+    public bool Broadcast
     {
         get => _info.Broadcast;
         set => _owner.SetBroadcast(this, value);
     }
 
-    public string DefaultBroadcastingLabel => Loc.F("Broadcast {0}", Title);
+    public string BroadcastLabel => Loc.F("Broadcast {0}", Title);
 
     public bool IgnoreOwner
     {
