@@ -121,18 +121,9 @@ namespace JoinFS.UI.Views.Tabs
                     new CompiledBindingPathBuilder(1)
                         .Property(ItemProperties.ShortcutChangeCommand(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                         .Build()));
-                // The "Change…" text may come back either as a binding or as a fixed value. A
-                // binding is attached so the label can follow the current language; any other
-                // value is set directly.
-                object changeContent = new TExtension("Change…").ProvideValue(serviceProvider);
-                if (changeContent is IBinding changeBinding)
-                {
-                    changeButton.Bind(ContentControl.ContentProperty, changeBinding);
-                }
-                else
-                {
-                    changeButton.Content = changeContent;
-                }
+                // The "Change…" text may come back either as a binding or as a fixed value; a
+                // binding lets the label follow the current language.
+                SetLocalized(changeButton, ContentControl.ContentProperty, new TExtension("Change…").ProvideValue(serviceProvider));
 
                 return border;
             }
