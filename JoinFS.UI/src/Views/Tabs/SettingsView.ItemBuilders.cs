@@ -3,7 +3,6 @@ using System.Windows.Input;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
-using Avalonia.Data;
 using Avalonia.Data.Core;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
